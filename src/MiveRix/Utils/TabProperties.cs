@@ -17,7 +17,7 @@ namespace MiveRix.Utils
             GH_ComponentServer componentServer = Instances.ComponentServer;
 
             // Set the category shortname
-            componentServer.AddCategoryShortName("Miverix", "OP");
+            componentServer.AddCategoryShortName("OPlan", "OP");
 
             // Set the category symbol
             componentServer.AddCategorySymbolName("OPlan", 'O');

@@ -30,7 +30,7 @@ namespace PluginTest.Analysis
         {
             // The toggle on the component drives whether the window is shown, through
             // OnToggleChanged.
-            m_attributes = new MiveRix.CustomUI.ToggleUIAttributes(this, "Deactivate", "Activate", OnToggleChanged,"Space Allocation");
+            m_attributes = new CustomUI.ToggleUIAttributes(this, "Deactivate", "Activate", OnToggleChanged,"Space Allocation");
         }
 
         public void OnToggleChanged(bool isOn)

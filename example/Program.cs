@@ -75,6 +75,7 @@ namespace MiveRix.Example
             var rhino = BuildRhinoDocument(def);
 
             var document = new GH_Document();
+            Instances.ActiveCanvas = new GH_Canvas { Document = document };
             var byId = new Dictionary<string, GH_Component>();
             int column = 0;
             foreach (JObject entry in def["components"] ?? new JArray())
@@ -128,9 +129,8 @@ namespace MiveRix.Example
             }
             if (def["canvas"] != null)
             {
-                var canvas = new GH_Canvas { Document = document };
                 using var image = new Bitmap(1100, 100 + 260 * ((byId.Count + 3) / 4));
-                using (var g = Graphics.FromImage(image)) canvas.Render(g);
+                using (var g = Graphics.FromImage(image)) Instances.ActiveCanvas.Render(g);
                 image.Save((string)def["canvas"], ImageFormat.Png);
                 Console.WriteLine($"Wrote {def["canvas"]}");
             }

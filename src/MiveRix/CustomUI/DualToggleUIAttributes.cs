@@ -125,9 +125,9 @@ namespace MiveRix.CustomUI
     {
       base.Render(canvas, graphics, channel);
 
-      // Buttons and divider are drawn only during the Wires channel pass; other channels get only
-      // the base drawing.
-      if (channel == GH_CanvasChannel.Wires)
+      // Buttons and divider are drawn only during the Objects channel pass, over the body; other
+      // channels get only the base drawing.
+      if (channel == GH_CanvasChannel.Objects)
       {
         // Font sizes are divided by GH_GraphicsUtil.UiScale, the same scaling MaxTextWidth
         // applies.

@@ -15,18 +15,15 @@ namespace Grasshopper.Kernel.Data
         public GH_Path(params int[] indices) { _indices = (int[])(indices ?? new int[0]).Clone(); }
         public GH_Path(GH_Path other) : this(other._indices) { }
 
-        public int[] Indices => (int[])_indices.Clone();
-        public int Length => _indices.Length;
-        public int this[int index] => _indices[index];
 
         /// <summary>A new path with one more element at the end; this path is left as it is.</summary>
         public GH_Path AppendElement(int element) => new GH_Path(_indices.Concat(new[] { element }).ToArray());
 
         public int CompareTo(GH_Path other)
         {
-            for (int i = 0; i < Math.Min(Length, other.Length); i++)
+            for (int i = 0; i < Math.Min(_indices.Length, other._indices.Length); i++)
                 if (_indices[i] != other._indices[i]) return _indices[i].CompareTo(other._indices[i]);
-            return Length.CompareTo(other.Length);
+            return _indices.Length.CompareTo(other._indices.Length);
         }
 
         public bool Equals(GH_Path other) => other is object && _indices.SequenceEqual(other._indices);
@@ -75,15 +72,6 @@ namespace Grasshopper.Kernel.Data
         /// <summary>Every item, branch after branch; nulls left out unless asked for.</summary>
         public IEnumerable<T> AllData(bool skipNulls) =>
             _branches.Values.SelectMany(b => b).Where(x => !skipNulls || x != null);
-
-        public void Clear() => _branches.Clear();
-
-        public GH_Structure<T> Duplicate()
-        {
-            var copy = new GH_Structure<T>();
-            foreach (var pair in _branches) copy.AppendRange(pair.Value, pair.Key);
-            return copy;
-        }
     }
 }
 
@@ -98,7 +86,6 @@ namespace Grasshopper
 
         public IList<GH_Path> Paths => _branches.Keys;
         public int PathCount => _branches.Count;
-        public int BranchCount => _branches.Count;
         public int DataCount => _branches.Values.Sum(b => b.Count);
         public bool IsEmpty => DataCount == 0;
         public List<T> Branch(GH_Path path) => _branches.TryGetValue(path, out var b) ? b : null;

@@ -179,7 +179,6 @@ namespace Grasshopper.Kernel
             }
 
             public IGH_Param this[int index] => _list[index];
-            public int ParamCount => _list.Count;
 
             protected int Add(GH_Param param, string name, string nickname, string description, GH_ParamAccess access, object defaultValue = null)
             {

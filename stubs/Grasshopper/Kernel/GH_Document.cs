@@ -11,9 +11,6 @@ namespace Grasshopper.Kernel
         private bool _solving;
 
         public IList<GH_DocumentObject> Objects => _objects.AsReadOnly();
-        public int ObjectCount => _objects.Count;
-        /// <summary>True while a solution runs.</summary>
-        public bool IsSolving => _solving;
 
         /// <summary>Adds the object (its attributes made), calls AddedToDocument; with update, solves.</summary>
         public bool AddObject(GH_DocumentObject obj, bool update)

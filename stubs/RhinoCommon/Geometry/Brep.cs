@@ -77,8 +77,10 @@ namespace Rhino.Geometry
         {
             var brep = new Brep();
             var edges = new List<Curve> { A.DuplicateCurve(), new LineCurve(A.PointAtEnd, B.PointAtEnd), B.DuplicateCurve(), new LineCurve(B.PointAtStart, A.PointAtStart) };
-            if (A.IsClosed && B.IsClosed) edges.RemoveAt(3);
-            brep.AddFace(new BrepFace(brep, (NurbsSurface)Duplicate()), edges);
+            // Between two closed curves the strip closes on itself: one seam, used twice.
+            bool closed = A.IsClosed && B.IsClosed;
+            if (closed) edges.RemoveAt(3);
+            brep.AddFace(new BrepFace(brep, (NurbsSurface)Duplicate()), edges, e => !closed || e != edges[1]);
             return brep;
         }
 
@@ -104,11 +106,12 @@ namespace Rhino.Geometry
         public BrepEdgeList Edges => new BrepEdgeList(_edges);
         public override bool IsValid => _faces.Count > 0;
 
-        internal void AddFace(BrepFace face, IEnumerable<Curve> edges)
+        /// <summary>Adds a face and its edges (naked: used by this face only).</summary>
+        internal void AddFace(BrepFace face, IEnumerable<Curve> edges, Func<Curve, bool> naked = null)
         {
             face.Index = _faces.Count;
             _faces.Add(face);
-            foreach (var e in edges) _edges.Add(new BrepEdge(e));
+            foreach (var e in edges) _edges.Add(new BrepEdge(e, naked == null || naked(e)));
         }
 
         /// <summary>Planar regions from closed planar curves: a curve inside an odd number of others is a hole of the innermost one.</summary>
@@ -154,10 +157,16 @@ namespace Rhino.Geometry
             top.Translate(path);
             var side = new Extrusion(profile, path, false);
             var rails = new List<Curve>();
+            var nakedRails = new HashSet<Curve>();
             for (int i = 0; i < profile.Pts.Length; i++)
                 if (profile.Nodes[i] && !(profile.IsClosed && i == profile.Pts.Length - 1))
+                {
                     rails.Add(new LineCurve(profile.Pts[i], profile.Pts[i] + path));
-            brep.AddFace(new BrepFace(brep, side), profile.DuplicateSegments().Concat(top.DuplicateSegments()).Concat(rails));
+                    if (!profile.IsClosed && (i == 0 || i == profile.Pts.Length - 1)) nakedRails.Add(rails[rails.Count - 1]);
+                }
+            // The caps share the bottom and top edges; the side spans share the inner rails.
+            brep.AddFace(new BrepFace(brep, side), profile.DuplicateSegments().Concat(top.DuplicateSegments()).Concat(rails),
+                e => rails.Contains(e) ? nakedRails.Contains(e) : !capped);
             if (capped && profile.TryGetPlane(out var plane, 1e-6))
             {
                 brep._faces.Add(new BrepFace(brep, plane, new List<Curve> { profile.DuplicateCurve() }) { Index = 1 });
@@ -170,8 +179,8 @@ namespace Rhino.Geometry
             return brep;
         }
 
-        /// <summary>Every edge as a curve.</summary>
-        public Curve[] DuplicateEdgeCurves(bool nakedOnly) => _edges.Select(e => e.DuplicateCurve()).ToArray();
+        /// <summary>Every edge, or only the naked ones, as a curve.</summary>
+        public Curve[] DuplicateEdgeCurves(bool nakedOnly) => _edges.Where(e => !nakedOnly || e.Naked).Select(e => e.DuplicateCurve()).ToArray();
 
         /// <summary>The edges; with density -1 no interior isocurves are added.</summary>
         public Curve[] GetWireframe(int density) => DuplicateEdgeCurves(false);
@@ -214,7 +223,7 @@ namespace Rhino.Geometry
         {
             var copy = new Brep();
             foreach (var f in _faces) copy._faces.Add(f.CopyTo(copy));
-            foreach (var e in _edges) copy._edges.Add(new BrepEdge(e.Curve.DuplicateCurve()));
+            foreach (var e in _edges) copy._edges.Add(new BrepEdge(e.Curve.DuplicateCurve(), e.Naked));
             copy.SolidProfile = SolidProfile?.DuplicateCurve();
             copy.SolidPath = SolidPath;
             return copy;
@@ -289,8 +298,9 @@ namespace Rhino.Geometry
     public class BrepEdge
     {
         internal readonly Curve Curve;
+        internal readonly bool Naked;
 
-        internal BrepEdge(Curve curve) { Curve = curve; }
+        internal BrepEdge(Curve curve, bool naked) { Curve = curve; Naked = naked; }
 
         public Curve DuplicateCurve() => Curve.DuplicateCurve();
     }

@@ -186,7 +186,7 @@ namespace Rhino.Geometry
 
         public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(Pts);
 
-        public virtual Curve DuplicateCurve() => (Curve)Duplicate();
+        public Curve DuplicateCurve() => (Curve)Duplicate();
 
         public NurbsCurve ToNurbsCurve() => new NurbsCurve(Pts, (bool[])Nodes.Clone());
 

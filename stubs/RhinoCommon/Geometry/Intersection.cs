@@ -108,7 +108,6 @@ namespace Rhino.Geometry.Intersect
             {
                 var pa = curveA.PointAt(ta);
                 if (InOverlap(ta) || events.Any(e => e.IsPoint && e.PointA.DistanceTo(pa) <= tolerance)) continue;
-                if (curveA.IsClosed && events.Any(e => e.IsPoint && Math.Abs(e.ParameterA - ta) >= lenA - tolerance)) continue;
                 var pb = curveB.PointAt(tb);
                 events.Add(new IntersectionEvent
                 {

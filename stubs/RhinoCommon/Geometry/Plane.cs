@@ -51,20 +51,10 @@ namespace Rhino.Geometry
 
         Transform(double[] values) { m = values; }
 
-        public double this[int row, int column] => m == null ? (row == column ? 1 : 0) : m[row * 4 + column];
+        internal double this[int row, int column] => m == null ? (row == column ? 1 : 0) : m[row * 4 + column];
 
         public static Transform Translation(Vector3d motion) =>
             new Transform(new double[] { 1, 0, 0, motion.X, 0, 1, 0, motion.Y, 0, 0, 1, motion.Z, 0, 0, 0, 1 });
-
-        public static Transform operator *(Transform a, Transform b)
-        {
-            var r = new double[16];
-            for (int i = 0; i < 4; i++)
-                for (int j = 0; j < 4; j++)
-                    for (int k = 0; k < 4; k++)
-                        r[i * 4 + j] += a[i, k] * b[k, j];
-            return new Transform(r);
-        }
 
         public static Point3d operator *(Transform t, Point3d p)
         {

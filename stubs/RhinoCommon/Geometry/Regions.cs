@@ -17,7 +17,7 @@ namespace Rhino.Geometry
 
     public enum RegionContainment { Disjoint, MutualIntersection, AInsideB, BInsideA }
 
-    public enum CurveOffsetCornerStyle { None, Sharp, Round, Smooth, Chamfer }
+    public enum CurveOffsetCornerStyle { Sharp, Round }
 
     /// <summary>The faces that a set of curves cuts a plane into.</summary>
     public class CurveBooleanRegions
@@ -76,7 +76,8 @@ namespace Rhino.Geometry
 
         /// <summary>
         /// Nodes the curves (ends within tolerance snap together) and polygonizes them: each bounded
-        /// face is a region. Loose ends bound nothing and add nothing.
+        /// face is a region (combineRegions is not used: no faces are merged). Loose ends bound
+        /// nothing and add nothing.
         /// </summary>
         public static CurveBooleanRegions CreateBooleanRegions(IEnumerable<Curve> curves, Plane plane, bool combineRegions, double tolerance)
         {
@@ -103,15 +104,14 @@ namespace Rhino.Geometry
 
         /// <summary>
         /// Offsets the curve in the plane; a positive distance goes to the right of the curve's
-        /// direction (the outside of a counter-clockwise loop). Corners are rounded.
+        /// direction (the outside of a counter-clockwise loop); convex corners are rounded or sharp.
         /// </summary>
         public Curve[] Offset(Plane plane, double distance, double tolerance, CurveOffsetCornerStyle cornerStyle)
         {
             if (!IsValid) return null;
             if (distance == 0) return new[] { DuplicateCurve() };
             plane.Origin += plane.ZAxis * plane.DistanceTo(PointAtStart);
-            var join = cornerStyle == CurveOffsetCornerStyle.Round || cornerStyle == CurveOffsetCornerStyle.Smooth ? JoinStyle.Round
-                : cornerStyle == CurveOffsetCornerStyle.Chamfer ? JoinStyle.Bevel : JoinStyle.Mitre;
+            var join = cornerStyle == CurveOffsetCornerStyle.Round ? JoinStyle.Round : JoinStyle.Mitre;
             if (IsClosed)
             {
                 var polygon = Regions.Polygon(this, plane);

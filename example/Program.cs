@@ -244,7 +244,7 @@ namespace MiveRix.Example
                 case Brep b:
                     var box = b.GetBoundingBox(true);
                     return "brep " + string.Join(" | ", b.DuplicateEdgeCurves(false).Select(Describe)) + $" box {Format(box.Min)}-{Format(box.Max)}";
-                default: return Convert.ToString(value, Inv);
+                default: return Convert.ToString(value, Inv)?.Replace("\n", "\n      ");
             }
         }
 

@@ -184,8 +184,8 @@ namespace PluginTest.Design
         }
 
         /// <summary>
-        /// Cuts one region with all current splitters. On any failure it returns the region itself,
-        /// so the caller always gets at least one curve.
+        /// Cuts one region with the current splitters that lie inside it. On any failure it returns
+        /// the region itself, so the caller always gets at least one curve.
         /// </summary>
         private List<Curve> SplitRegion(Curve region, List<Curve> splitters, double tol)
         {
@@ -194,14 +194,14 @@ namespace PluginTest.Design
             try
             {
                 List<Curve> allCurves = new List<Curve> { region };
-                // The whole splitter list is passed with every region, so splitters made from
-                // other regions are included too.
-                allCurves.AddRange(splitters);
 
                 Plane plane;
                 // The region's own plane is used when it has one, so tilted boundaries can still
                 // be split here.
                 if (!region.TryGetPlane(out plane, tol)) plane = Plane.WorldXY;
+                // Only splitters whose midpoint lies inside the region are passed, so splitters
+                // made from other regions cannot add their faces here.
+                allCurves.AddRange(splitters.Where(s => region.Contains(s.PointAtNormalizedLength(0.5), plane, tol) == PointContainment.Inside));
 
                 var regions = Curve.CreateBooleanRegions(allCurves, plane, true, tol);
                 if (regions != null && regions.RegionCount > 0)

@@ -47,12 +47,6 @@ namespace Grasshopper.GUI.Canvas
                 Graphics = null;
             }
         }
-
-        protected override void OnPaint(PaintEventArgs e)
-        {
-            base.OnPaint(e);
-            Render(e.Graphics);
-        }
     }
 
     public static class GH_GraphicsUtil

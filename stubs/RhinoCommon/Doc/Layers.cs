@@ -57,8 +57,6 @@ namespace Rhino.DocObjects.Tables
             Add(new Layer { Name = "Default" });
         }
 
-        public int Count => _layers.Count;
-
         /// <summary>Adds the layer at the end of the table and returns its index.</summary>
         public int Add(Layer layer)
         {

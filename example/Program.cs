@@ -240,7 +240,8 @@ namespace MiveRix.Example
                 case Point3d p: return Format(p);
                 case Curve c:
                     var segments = c.DuplicateSegments();
-                    return "curve " + string.Join(" ", segments.Select(s => s.PointAtStart).Append(c.PointAtEnd).Select(Format));
+                    return "curve " + string.Join(" ", segments.Select(s => s.PointAtStart).Append(c.PointAtEnd).Select(Format))
+                        + " length " + c.GetLength().ToString("0.####", Inv);
                 case Brep b:
                     var box = b.GetBoundingBox(true);
                     return "brep " + string.Join(" | ", b.DuplicateEdgeCurves(false).Select(Describe)) + $" box {Format(box.Min)}-{Format(box.Max)}";

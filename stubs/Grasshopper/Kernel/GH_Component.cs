@@ -191,32 +191,17 @@ namespace Grasshopper.Kernel
                 _list.Add(param);
                 return _list.Count - 1;
             }
-        }
-
-        public class GH_InputParamManager : GH_ParamManager
-        {
-            internal GH_InputParamManager(GH_Component owner) : base(owner, owner.Params.Input) { }
 
             public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access) =>
                 Add(new Param_String(), name, nickname, description, access);
-            public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, string defaultValue) =>
-                Add(new Param_String(), name, nickname, description, access, defaultValue);
             public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access) =>
                 Add(new Param_Number(), name, nickname, description, access);
-            public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access, double defaultValue) =>
-                Add(new Param_Number(), name, nickname, description, access, defaultValue);
             public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access) =>
                 Add(new Param_Integer(), name, nickname, description, access);
-            public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access, int defaultValue) =>
-                Add(new Param_Integer(), name, nickname, description, access, defaultValue);
             public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access) =>
                 Add(new Param_Boolean(), name, nickname, description, access);
-            public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access, bool defaultValue) =>
-                Add(new Param_Boolean(), name, nickname, description, access, defaultValue);
             public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) =>
                 Add(new Param_Point(), name, nickname, description, access);
-            public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access, Point3d defaultValue) =>
-                Add(new Param_Point(), name, nickname, description, access, defaultValue);
             public int AddColourParameter(string name, string nickname, string description, GH_ParamAccess access) =>
                 Add(new Param_Colour(), name, nickname, description, access);
             public int AddCurveParameter(string name, string nickname, string description, GH_ParamAccess access) =>
@@ -229,28 +214,26 @@ namespace Grasshopper.Kernel
                 Add(new Param_GenericObject(), name, nickname, description, access);
         }
 
+        /// <summary>Inputs may also be given a default value, which becomes their persistent data.</summary>
+        public class GH_InputParamManager : GH_ParamManager
+        {
+            internal GH_InputParamManager(GH_Component owner) : base(owner, owner.Params.Input) { }
+
+            public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access, string defaultValue) =>
+                Add(new Param_String(), name, nickname, description, access, defaultValue);
+            public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access, double defaultValue) =>
+                Add(new Param_Number(), name, nickname, description, access, defaultValue);
+            public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access, int defaultValue) =>
+                Add(new Param_Integer(), name, nickname, description, access, defaultValue);
+            public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access, bool defaultValue) =>
+                Add(new Param_Boolean(), name, nickname, description, access, defaultValue);
+            public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access, Point3d defaultValue) =>
+                Add(new Param_Point(), name, nickname, description, access, defaultValue);
+        }
+
         public class GH_OutputParamManager : GH_ParamManager
         {
             internal GH_OutputParamManager(GH_Component owner) : base(owner, owner.Params.Output) { }
-
-            public int AddTextParameter(string name, string nickname, string description, GH_ParamAccess access) =>
-                Add(new Param_String(), name, nickname, description, access);
-            public int AddNumberParameter(string name, string nickname, string description, GH_ParamAccess access) =>
-                Add(new Param_Number(), name, nickname, description, access);
-            public int AddIntegerParameter(string name, string nickname, string description, GH_ParamAccess access) =>
-                Add(new Param_Integer(), name, nickname, description, access);
-            public int AddBooleanParameter(string name, string nickname, string description, GH_ParamAccess access) =>
-                Add(new Param_Boolean(), name, nickname, description, access);
-            public int AddPointParameter(string name, string nickname, string description, GH_ParamAccess access) =>
-                Add(new Param_Point(), name, nickname, description, access);
-            public int AddCurveParameter(string name, string nickname, string description, GH_ParamAccess access) =>
-                Add(new Param_Curve(), name, nickname, description, access);
-            public int AddBrepParameter(string name, string nickname, string description, GH_ParamAccess access) =>
-                Add(new Param_Brep(), name, nickname, description, access);
-            public int AddGeometryParameter(string name, string nickname, string description, GH_ParamAccess access) =>
-                Add(new Param_Geometry(), name, nickname, description, access);
-            public int AddGenericParameter(string name, string nickname, string description, GH_ParamAccess access) =>
-                Add(new Param_GenericObject(), name, nickname, description, access);
         }
     }
 

@@ -159,9 +159,9 @@ namespace Grasshopper.Kernel
 
         private static void DrawCurve(DisplayPipeline display, Curve curve, Color colour)
         {
-            const int steps = 64;
-            var domain = curve.Domain;
-            var points = Enumerable.Range(0, steps + 1).Select(i => curve.PointAt(domain.T0 + (domain.T1 - domain.T0) * i / steps));
+            // Each segment is sampled from end to end, so the corners between segments are kept.
+            const int steps = 16;
+            var points = curve.DuplicateSegments().SelectMany(s => Enumerable.Range(0, steps + 1).Select(i => s.PointAtNormalizedLength((double)i / steps)));
             display.DrawPolyline(points, colour, 1);
         }
 

@@ -305,23 +305,24 @@ namespace Rhino.Geometry
         public Curve DuplicateCurve() => Curve.DuplicateCurve();
     }
 
-    public class BrepFaceList : IEnumerable<BrepFace>
+    /// <summary>A read-only, indexed list: the shape of the brep's faces, its edges and intersection results.</summary>
+    public abstract class ReadOnlyItemList<T> : IEnumerable<T>
     {
-        readonly List<BrepFace> _list;
-        internal BrepFaceList(List<BrepFace> list) { _list = list; }
+        readonly List<T> _list;
+        internal ReadOnlyItemList(List<T> list) { _list = list; }
         public int Count => _list.Count;
-        public BrepFace this[int index] => _list[index];
-        public IEnumerator<BrepFace> GetEnumerator() => _list.GetEnumerator();
+        public T this[int index] => _list[index];
+        public IEnumerator<T> GetEnumerator() => _list.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
-    public class BrepEdgeList : IEnumerable<BrepEdge>
+    public class BrepFaceList : ReadOnlyItemList<BrepFace>
     {
-        readonly List<BrepEdge> _list;
-        internal BrepEdgeList(List<BrepEdge> list) { _list = list; }
-        public int Count => _list.Count;
-        public BrepEdge this[int index] => _list[index];
-        public IEnumerator<BrepEdge> GetEnumerator() => _list.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        internal BrepFaceList(List<BrepFace> list) : base(list) { }
+    }
+
+    public class BrepEdgeList : ReadOnlyItemList<BrepEdge>
+    {
+        internal BrepEdgeList(List<BrepEdge> list) : base(list) { }
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for RhinoCommon (the host's SDK, not served by any registry): curve/curve and
 // curve/brep intersections, worked segment by segment on the curves' polylines.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -22,14 +21,9 @@ namespace Rhino.Geometry.Intersect
         public Interval OverlapB { get; internal set; }
     }
 
-    public class CurveIntersections : IEnumerable<IntersectionEvent>
+    public class CurveIntersections : ReadOnlyItemList<IntersectionEvent>
     {
-        readonly List<IntersectionEvent> _events;
-        internal CurveIntersections(List<IntersectionEvent> events) { _events = events; }
-        public int Count => _events.Count;
-        public IntersectionEvent this[int index] => _events[index];
-        public IEnumerator<IntersectionEvent> GetEnumerator() => _events.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        internal CurveIntersections(List<IntersectionEvent> events) : base(events) { }
     }
 
     public static class Intersection

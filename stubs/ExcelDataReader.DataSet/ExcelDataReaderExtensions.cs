@@ -1,8 +1,10 @@
 // A small replacement for the ExcelDataReader.DataSet package, which no registry serves: it reads
 // an IExcelDataReader into a DataSet, one table a sheet, the first row as the column names where
-// UseHeaderRow asks for it. Only what the plug-in calls is here.
+// UseHeaderRow asks for it, empty rows after the last one that holds data left out. Only what the
+// plug-in calls is here.
 using System;
 using System.Data;
+using System.Linq;
 
 namespace ExcelDataReader
 {
@@ -48,9 +50,10 @@ namespace ExcelDataReader
                     {
                         string name = config.UseHeaderRow ? Convert.ToString(reader.GetValue(i)) : null;
                         if (string.IsNullOrEmpty(name)) name = "Column" + i;
-                        // A repeated header gets its index appended, as column names must be unique.
-                        if (table.Columns.Contains(name)) name += "_" + i;
-                        table.Columns.Add(name, typeof(object));
+                        // A repeated name gets "_1", "_2"... in the order met, as column names must be unique.
+                        string unique = name;
+                        for (int n = 1; table.Columns.Contains(unique); n++) unique = name + "_" + n;
+                        table.Columns.Add(unique, typeof(object));
                     }
                     if (config.UseHeaderRow) continue;
                 }
@@ -59,6 +62,8 @@ namespace ExcelDataReader
                     row[i] = reader.GetValue(i) ?? DBNull.Value;
                 table.Rows.Add(row);
             }
+            while (table.Rows.Count > 0 && table.Rows[table.Rows.Count - 1].ItemArray.All(v => Convert.ToString(v) == ""))
+                table.Rows.RemoveAt(table.Rows.Count - 1);
             return table;
         }
     }

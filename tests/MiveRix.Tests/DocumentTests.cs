@@ -278,7 +278,7 @@ namespace MiveRix.Tests
             var bake = doc.Add<Bake_With_Attributes>();
             var edit = doc.Add<Edit_Object_Attributes>();
             var extract = doc.Add<Extract_Object_Attributes_Upd>();
-            bake.Set("Geo", Line(0, 0, 1, 0));
+            bake.Set("Geo", Line(0, 0, 1, 0), Line(0, 1, 1, 1));
             bake.Set("K", "use");
             bake.Set("V", "plaza");
             edit.Wire("ID", bake, "ID");
@@ -287,24 +287,28 @@ namespace MiveRix.Tests
             extract.Wire("ID", bake, "ID");
             doc.NewSolution(false);
             bake.Click();
-            Assert.Equal(new object[] { "User text successfully updated." }, edit.Items("Stat"));
-            Assert.Equal(new object[] { "use", "height" }, extract.Items("Key"));
-            Assert.Equal(new object[] { "market", "9" }, extract.Items("Val"));
-            Assert.Equal(new object[] { "Default" }, extract.Items("Ref"));
+            // Both ids are edited, and each object's keys come in a branch of its own.
+            Assert.Equal(new object[] { "User text successfully updated.", "User text successfully updated." }, edit.Items("Stat"));
+            Assert.Equal("{0;0}:2 {0;1}:2", Branches(extract, "Key"));
+            Assert.Equal(new object[] { "use", "height", "use", "height" }, extract.Items("Key"));
+            Assert.Equal(new object[] { "market", "9", "market", "9" }, extract.Items("Val"));
+            Assert.Equal(new object[] { "Default", "Default" }, extract.Items("Ref"));
         }
 
         [Fact]
         public void LayerIds_FeedExtract()
         {
-            var id = AddObject(AddLayer("Site"), null, "use", "square");
+            var site = AddLayer("Site");
+            AddObject(site, null, "use", "square");
+            AddObject(site, null, "use", "park");
             var doc = new GH_Document();
             var layers = doc.Add<Referece_by_Layer_Upd>();
             var extract = doc.Add<Extract_Object_Attributes_Upd>();
             layers.Set("L", "Site");
             extract.Wire("ID", layers, "Guid");
             doc.NewSolution(false);
-            Assert.Equal(new object[] { "square" }, extract.Items("Val"));
-            Assert.Equal(new object[] { "Site" }, extract.Items("Ref"));
+            Assert.Equal(new object[] { "square", "park" }, extract.Items("Val"));
+            Assert.Equal(new object[] { "Site", "Site" }, extract.Items("Ref"));
         }
 
         [Fact]
@@ -420,6 +424,7 @@ namespace MiveRix.Tests
         [InlineData("EPSG:2263", 4326, false, 3937, 7874, 1200, 2400)]
         [InlineData("urn:ogc:def:crs:EPSG::2263", 3857, false, 3937, 7874, 3937, 7874)]
         [InlineData(null, 4326, true, 10, 60, -55.658317, -110.54)]
+        [InlineData(null, 3857, true, 1000, 2000, -0.001, -0.001)]
         public void ImportGeoJson_ConvertsByEpsg_TheFilesCrsUnlessAnotherIsGiven(string crs, int epsg, bool remap, double x, double y, double ex, double ey)
         {
             var points = Feature("Point", FormattableString.Invariant($"[{x},{y}]"));

@@ -133,6 +133,19 @@ namespace MiveRix.Tests
             Assert.Equal(P(20, 10), polyline.Point(vertices - 1));
         }
 
+        // An item input runs once per item: two starts, the one end repeating.
+        [Fact]
+        public void ShortestPath_FromTwoStarts_GivesTwoPaths()
+        {
+            var doc = NewDoc();
+            var path = PathOver(doc, Poly(0, 0, 10, 0), Poly(10, 0, 20, 0), Poly(20, 0, 20, 10));
+            path.Set("S", P(0, 0), P(10, 0));
+            doc.NewSolution(false);
+
+            Assert.Equal(new[] { 30.0, 20 }, path.Items<double>("L"));
+            Assert.Equal(2, path.Items<Curve>("C").Count);
+        }
+
         [Fact]
         public void ShortestPath_SkipsNullCurves_AndReportsNoRouteOrNoCurves()
         {
@@ -334,6 +347,17 @@ namespace MiveRix.Tests
             Assert.Equal(16, regions.Count);
             Assert.All(regions, r => Assert.Equal(12.5, Area(r), 6));
             Assert.Equal(3 + 4 * 3, split.Items("S").Count);
+        }
+
+        // The L's one splitter runs from (0,4) to the inner corner and on along the edge to (8,4).
+        [Fact]
+        public void RecursiveSplit_SplitsAnLShape_ByASplitterRunningOnAlongItsEdge()
+        {
+            var doc = NewDoc();
+            var split = Split(doc, Poly(0, 0, 8, 0, 8, 4, 4, 4, 4, 8, 0, 8, 0, 0), 0.5, 1);
+            doc.NewSolution(false);
+
+            Assert.Equal(new[] { 16.0, 32 }, split.Items<Curve>("B").Select(r => Math.Round(Area(r), 6)).OrderBy(a => a));
         }
 
         [Theory]

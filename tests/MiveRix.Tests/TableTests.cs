@@ -150,7 +150,7 @@ namespace MiveRix.Tests
         }
 
         [Fact]
-        public void XlsImport_ReadsFirstSheet_HeaderRowAsHeaders_EmptyCellsAsEmptyText()
+        public void XlsImport_ReadsFirstSheet_HeaderRowAsHeaders_EmptyCellsAsEmptyText_UpToTheLastRowOfData()
         {
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
             using (var book = new XLWorkbook())
@@ -159,11 +159,15 @@ namespace MiveRix.Tests
                 first.Cell(1, 1).Value = "name";
                 first.Cell(1, 2).Value = "area";
                 first.Cell(1, 3).Value = "use";
+                first.Cell(1, 4).Value = "name";
+                first.Cell(1, 5).Value = "name";
                 first.Cell(2, 1).Value = "P1";
                 first.Cell(2, 2).Value = 120;
                 first.Cell(2, 3).Value = "park";
                 first.Cell(3, 1).Value = "P2";
                 first.Cell(3, 3).Value = "school";
+                first.Cell(5, 1).Value = "P3";
+                first.Cell(6, 2).Style.Fill.BackgroundColor = XLColor.Yellow;
                 book.Worksheets.Add("Other").Cell(1, 1).Value = "other";
                 book.SaveAs(file);
             }
@@ -174,8 +178,9 @@ namespace MiveRix.Tests
             Assert.Equal(new object[] { "Click Import button to import CSV" }, import.Items("Head"));
 
             import.Click();
-            Assert.Equal(new object[] { "name", "area", "use" }, import.Items("Head"));
-            Assert.Equal("{0}:P1,120,park|{1}:P2,,school", Tree(import, "Data"));
+            Assert.Equal(new object[] { "name", "area", "use", "name_1", "name_2" }, import.Items("Head"));
+            // The empty row between two rows of data stays; the formatted empty row after them does not.
+            Assert.Equal("{0}:P1,120,park,,|{1}:P2,,school,,|{2}:,,,,|{3}:P3,,,,", Tree(import, "Data"));
         }
 
         [Fact]

@@ -199,9 +199,9 @@ namespace PluginTest.Design
                 // The region's own plane is used when it has one, so tilted boundaries can still
                 // be split here.
                 if (!region.TryGetPlane(out plane, tol)) plane = Plane.WorldXY;
-                // Only splitters whose midpoint lies inside the region are passed, so splitters
-                // made from other regions cannot add their faces here.
-                allCurves.AddRange(splitters.Where(s => region.Contains(s.PointAtNormalizedLength(0.5), plane, tol) == PointContainment.Inside));
+                // Only splitters that run through the region are passed, so splitters made from
+                // other regions cannot add their faces here.
+                allCurves.AddRange(splitters.Where(s => RunsInside(s, region, plane, tol)));
 
                 var regions = Curve.CreateBooleanRegions(allCurves, plane, true, tol);
                 if (regions != null && regions.RegionCount > 0)
@@ -222,6 +222,17 @@ namespace PluginTest.Design
             catch { }
 
             return new List<Curve> { region };
+        }
+
+        /// <summary>
+        /// True when the splitter, cut at its crossings and overlaps with the region, has a piece
+        /// whose middle lies inside it, even if the splitter then runs on along the boundary.
+        /// </summary>
+        private bool RunsInside(Curve splitter, Curve region, Plane plane, double tol)
+        {
+            var cuts = Intersection.CurveCurve(splitter, region, tol, tol).SelectMany(e => new[] { e.OverlapA.T0, e.OverlapA.T1 })
+                .Concat(new[] { splitter.Domain.T0, splitter.Domain.T1 }).OrderBy(t => t).ToList();
+            return cuts.Zip(cuts.Skip(1), (a, b) => splitter.PointAt((a + b) / 2)).Any(p => region.Contains(p, plane, tol) == PointContainment.Inside);
         }
 
         private List<Curve> GetEdgesFromRegion(Curve region)

@@ -421,14 +421,10 @@ namespace PluginTest.Utils
                     break;
 
                 case 3857: // Web Mercator - already in meters
-                    double R = 6378137.0;
-                    // centerX and centerY are treated as degrees and projected to Mercator metres
-                    // before subtracting. With re-centering off both are 0, and log(tan(pi/4)) is
-                    // 0, so no offset is applied.
-                    double centerXMerc = centerX * Math.PI / 180.0 * R;
-                    double centerYMerc = Math.Log(Math.Tan(Math.PI / 4 + centerY * Math.PI / 360.0)) * R;
-                    x = (x - centerXMerc) * scale;
-                    y = (y - centerYMerc) * scale;
+                    // centerX and centerY are in the file's metres too. With re-centering off both
+                    // are 0, so no offset is applied.
+                    x = (x - centerX) * scale;
+                    y = (y - centerY) * scale;
                     break;
 
                 case 2263: // State Plane (US Survey Feet to meters)

@@ -1,5 +1,6 @@
 // Stand-in for Grasshopper (the host's SDK, not served by any registry): the component, its
-// parameter managers and its part in a solution.
+// parameter managers and its part in a solution, one run of SolveInstance per iteration of its
+// inputs (see GH_DataAccess).
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -93,7 +94,7 @@ namespace Grasshopper.Kernel
             }
         }
 
-        /// <summary>Solves the upstream components first, collects the inputs and runs SolveInstance once.</summary>
+        /// <summary>Solves the upstream components first, collects the inputs and runs SolveInstance once per iteration of them.</summary>
         internal void Solve()
         {
             if (!_expired || _solving) return;
@@ -113,13 +114,16 @@ namespace Grasshopper.Kernel
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Input parameter {p.NickName} failed to collect data");
                 if (missing.Count > 0) return;
 
-                try
+                foreach (var access in GH_DataAccess.Iterations(this))
                 {
-                    SolveInstance(new GH_DataAccess(this));
-                }
-                catch (Exception ex)
-                {
-                    AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Solution exception:" + ex.Message);
+                    try
+                    {
+                        SolveInstance(access);
+                    }
+                    catch (Exception ex)
+                    {
+                        AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Solution exception:" + ex.Message);
+                    }
                 }
             }
             finally

@@ -77,8 +77,8 @@ namespace Grasshopper.Kernel
         internal abstract void ClearData();
         /// <summary>Fills the volatile data from the sources, or from the persistent data when unwired.</summary>
         internal abstract void CollectData();
-        /// <summary>Sets one branch of the volatile data (an output's SetData/SetDataList).</summary>
-        internal abstract void SetBranch(GH_Path path, IEnumerable items);
+        /// <summary>Adds items to one branch of the volatile data, made even when there are none (an output's SetData, SetDataList, SetDataTree).</summary>
+        internal abstract void AddToBranch(GH_Path path, IEnumerable items);
     }
 
     public abstract class GH_Param<T> : GH_Param where T : class, IGH_Goo
@@ -126,10 +126,9 @@ namespace Grasshopper.Kernel
                 }
         }
 
-        internal override void SetBranch(GH_Path path, IEnumerable items)
+        internal override void AddToBranch(GH_Path path, IEnumerable items)
         {
             var branch = m_data.EnsurePath(path);
-            branch.Clear();
             foreach (var item in items) branch.Add(Convert(item));
         }
 

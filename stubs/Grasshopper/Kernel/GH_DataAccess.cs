@@ -50,9 +50,10 @@ namespace Grasshopper.Kernel
             var iterated = inputs.Where(p => p.Access != GH_ParamAccess.tree).ToList();
             int branches = iterated.Select(p => p.VolatileData.PathCount).DefaultIfEmpty(0).Max();
             var lead = iterated.FirstOrDefault(p => p.VolatileData.PathCount == branches);
+            var trees = inputs.Select(p => p.Access == GH_ParamAccess.tree ? Items(p.VolatileData).ToList() : null).ToArray();
             for (int b = 0; b < Math.Max(branches, 1); b++)
             {
-                var taken = inputs.Select(p => p.Access == GH_ParamAccess.tree ? Items(p.VolatileData).ToList() : Branch(p.VolatileData, b)).ToArray();
+                var taken = inputs.Select((p, i) => trees[i] ?? Branch(p.VolatileData, b)).ToArray();
                 int runs = Math.Max(1, inputs.Select((p, i) => p.Access == GH_ParamAccess.item ? taken[i].Count : 0).DefaultIfEmpty(0).Max());
                 var path = branches > 0 ? lead.VolatileData.Paths[b] : new GH_Path(0);
                 for (int k = 0; k < runs; k++)

@@ -75,7 +75,11 @@ namespace MiveRix.Tests
             var hull = doc.Add<Convex_Hull>();
             // The inner line adds nothing; (-2.5,-2.5) lies on a hull edge and is dropped.
             hull.Set("C", Poly(-5, 0, 5, 0), Poly(0, -5, 0, 5), Poly(-2.5, -2.5, 1, 1));
+            var none = doc.Add<Convex_Hull>();
+            none.Set("C", new object[] { null });
             doc.NewSolution(false);
+
+            Assert.Equal(new[] { "No valid curves found." }, none.Errors());
 
             var points = hull.Items<Point3d>("Pts");
             Assert.Equal(new[] { P(-5, 0), P(0, -5), P(5, 0), P(0, 5), P(-5, 0) }, points);
@@ -95,15 +99,15 @@ namespace MiveRix.Tests
             catchment.Set("R", 3.0);
             doc.NewSolution(false);
 
-            // Each piece may reach one 0.01 step past the circle.
+            // Each piece stops within one 0.01 step inside the circle, and at the curve's end.
             var lengths = catchment.Items<double>("L");
-            Assert.InRange(lengths[0], 12.0, 12.0401);
-            Assert.InRange(lengths[1], 4.0, 4.0101);
+            Assert.InRange(lengths[0], 11.96, 12.0 + 1e-9);
+            Assert.InRange(lengths[1], 3.99, 4.0 + 1e-9);
             var pieces = catchment.Out("B").VolatileData;
             Assert.Equal(2, pieces.get_Branch(new GH_Path(0)).Count);
             var end = (Curve)((Grasshopper.Kernel.Types.IGH_Goo)pieces.get_Branch(new GH_Path(1))[0]).ScriptVariable();
             Near(P(10, 0), end.PointAtEnd);
-            Assert.InRange(end.PointAtStart.X, 5.989, 6.0001);
+            Assert.InRange(end.PointAtStart.X, 6.0, 6.0101);
         }
 
         static Shortest_Path PathOver(GH_Document doc, params object[] curves)
@@ -115,9 +119,9 @@ namespace MiveRix.Tests
             return path;
         }
 
-        // The diagonal route needs (10,10.005) snapped to the node (10,10).
+        // The diagonal route needs (10,10.005) snapped to the node (10,10); its last edge is 10.00000125 long.
         [Theory]
-        [InlineData(0.01, 10 + 14.142135623730951, 3)]
+        [InlineData(0.01, 10.00000125 + 14.142135623730951, 3)]
         [InlineData(0.001, 30, 4)]
         public void ShortestPath_SnapsEndsAtTheDocumentTolerance(double tolerance, double length, int vertices)
         {
@@ -144,6 +148,17 @@ namespace MiveRix.Tests
 
             Assert.Equal(new[] { 30.0, 20 }, path.Items<double>("L"));
             Assert.Equal(2, path.Items<Curve>("C").Count);
+        }
+
+        // The length runs along the curves: the bent edge adds its two legs, not its chord.
+        [Fact]
+        public void ShortestPath_LengthFollowsTheCurves()
+        {
+            var doc = NewDoc();
+            var path = PathOver(doc, Poly(0, 0, 0, 10, 10, 10), Poly(10, 10, 20, 10));
+            doc.NewSolution(false);
+
+            Assert.Equal(30, path.Items<double>("L").Single(), 6);
         }
 
         [Fact]

@@ -48,6 +48,12 @@ namespace PluginTest.Analysis
                 }
             }
 
+            if (allPoints.Count == 0)
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "No valid curves found.");
+                return;
+            }
+
             // 2D Convex Hull 계산 (XY 평면에서만)
             allPoints = allPoints.OrderBy(p => p.X).ThenBy(p => p.Y).ToList();
 

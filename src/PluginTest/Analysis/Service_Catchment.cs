@@ -83,7 +83,7 @@ namespace PluginTest.Analysis
 
         /// <summary>
         /// Walks outward from the closest parameter in steps of 0.01 in curve parameter space, not
-        /// in distance, until the point moves outside the radius or the domain ends. The step's
+        /// in distance, until the next step moves outside the radius or the domain ends. The step's
         /// real length therefore depends on how the curve is parameterised.
         /// </summary>
         private Curve GetRoadSegmentWithinRadius(Curve road, Point3d point, double searchRadius)
@@ -93,17 +93,16 @@ namespace PluginTest.Analysis
                 double startT = t, endT = t;
 
                 // 점에서 가장 가까운 파라미터를 기준으로 간격 확장
-                while (startT > road.Domain.Min && point.DistanceTo(road.PointAt(startT)) <= searchRadius)
+                while (startT > road.Domain.Min && point.DistanceTo(road.PointAt(Math.Max(startT - 0.01, road.Domain.Min))) <= searchRadius)
                 {
-                    // Each loop stops on the first parameter outside the radius, so the trimmed
-                    // piece can reach up to one step past the circle, and the step can carry it
-                    // beyond the domain limit.
-                    startT -= 0.01; // 더 세밀한 탐색을 위해 간격을 줄임
+                    // Each loop stops on the last parameter inside the radius, and at the domain
+                    // limit at the most.
+                    startT = Math.Max(startT - 0.01, road.Domain.Min); // 더 세밀한 탐색을 위해 간격을 줄임
                 }
 
-                while (endT < road.Domain.Max && point.DistanceTo(road.PointAt(endT)) <= searchRadius)
+                while (endT < road.Domain.Max && point.DistanceTo(road.PointAt(Math.Min(endT + 0.01, road.Domain.Max))) <= searchRadius)
                 {
-                    endT += 0.01;
+                    endT = Math.Min(endT + 0.01, road.Domain.Max);
                 }
                 // 비정상적인 경계 방지
                 if (startT < endT)

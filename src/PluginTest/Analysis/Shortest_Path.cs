@@ -123,10 +123,9 @@ namespace PluginTest.Analysis
             if (path != null)
             {
                 DA.SetData(0, new Polyline(path));
-                // This length is measured along the straight node-to-node polyline and can differ
-                // from the summed curve lengths used as Dijkstra weights. For example, a
-                // half-circle edge of radius 1 weighs about 3.14 but adds only 2 here.
-                DA.SetData(1, new Polyline(path).Length);
+                // This length is the sum of the curve lengths used as Dijkstra weights, the
+                // shortest of parallel edges, so a half-circle edge of radius 1 adds about 3.14.
+                DA.SetData(1, Enumerable.Range(1, path.Count - 1).Sum(i => graph[path[i - 1]].Where(e => e.Item1 == path[i]).Min(e => e.Item2)));
             }
             else
             {

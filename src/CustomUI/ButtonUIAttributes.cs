@@ -87,8 +87,8 @@ namespace CustomUI {
             base.Render(canvas, graphics, channel);
             if (channel != GH_CanvasChannel.Objects) return;
 
-            Font sf_std = new Font(GH_FontServer.Standard.FontFamily, GH_FontServer.Standard.Size / GH_GraphicsUtil.UiScale, FontStyle.Regular);
-            Font sf_sml = new Font(GH_FontServer.Small.FontFamily, GH_FontServer.Small.Size / GH_GraphicsUtil.UiScale, FontStyle.Regular);
+            using Font sf_std = new Font(GH_FontServer.Standard.FontFamily, GH_FontServer.Standard.Size / GH_GraphicsUtil.UiScale, FontStyle.Regular);
+            using Font sf_sml = new Font(GH_FontServer.Small.FontFamily, GH_FontServer.Small.Size / GH_GraphicsUtil.UiScale, FontStyle.Regular);
 
             if (!string.IsNullOrEmpty(SpacerTxt)) {
                 using var spacerPen = new Pen(ButtonColours.SpacerColour);
@@ -103,7 +103,7 @@ namespace CustomUI {
             }
 
             using var path = RoundedRect(_buttonBounds, 2);
-            var fillBrush = _mouseDown ? ButtonColours.ClickedButtonColour :
+            using var fillBrush = _mouseDown ? ButtonColours.ClickedButtonColour :
                             (_mouseOver ? ButtonColours.HoverButtonColour : ButtonColours.ButtonColor);
             var borderColor = _mouseDown ? ButtonColours.ClickedBorderColour :
                               (_mouseOver ? ButtonColours.HoverBorderColour : ButtonColours.BorderColour);
@@ -128,15 +128,9 @@ namespace CustomUI {
                 param.Attributes.Bounds = param.Attributes.Bounds with { X = param.Attributes.Bounds.X + delta / 2 };
             }
 
-            // Input pivots are offset by the widest input port from the shifted left edge, as the
-            // toggle's layout does.
-            var maxWidth = 0f;
-            foreach (var param in Owner.Params.Input) {
-                maxWidth = MathF.Max(maxWidth, param.Attributes.Bounds.Width);
-            }
             foreach (var param in Owner.Params.Input) {
                 var pivot = param.Attributes.Pivot;
-                param.Attributes.Pivot = new PointF(pivot.X - delta / 2 + maxWidth, pivot.Y);
+                param.Attributes.Pivot = new PointF(pivot.X - delta / 2, pivot.Y);
                 param.Attributes.Bounds = param.Attributes.Bounds with { X = param.Attributes.Bounds.X - delta / 2 };
             }
         }

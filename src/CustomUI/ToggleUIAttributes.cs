@@ -124,8 +124,8 @@ namespace CustomUI {
 
             // Font sizes are divided by UiScale so that text drawn onto the already-scaled canvas
             // is not scaled twice.
-            Font sf_std = new Font(GH_FontServer.Standard.FontFamily, GH_FontServer.Standard.Size / GH_GraphicsUtil.UiScale, FontStyle.Regular);
-            Font sf_sml = new Font(GH_FontServer.Small.FontFamily, GH_FontServer.Small.Size / GH_GraphicsUtil.UiScale, FontStyle.Regular);
+            using Font sf_std = new Font(GH_FontServer.Standard.FontFamily, GH_FontServer.Standard.Size / GH_GraphicsUtil.UiScale, FontStyle.Regular);
+            using Font sf_sml = new Font(GH_FontServer.Small.FontFamily, GH_FontServer.Small.Size / GH_GraphicsUtil.UiScale, FontStyle.Regular);
 
             if (!string.IsNullOrEmpty(SpacerTxt) ) {
                 using var spacerPen = new Pen(ButtonColours.SpacerColour);
@@ -157,7 +157,7 @@ namespace CustomUI {
             // The overlay path and the fill path must use the same radius so that the top
             // highlight follows the button's rounded corners.
             using var path = RoundedRect(_toggleBounds, toggle_radius: 2);
-            var fillBrush = _mouseDown ? ButtonColours.ClickedButtonColour :
+            using var fillBrush = _mouseDown ? ButtonColours.ClickedButtonColour :
                             (_mouseOver ? ButtonColours.HoverButtonColour : ButtonColours.ButtonColor);
             var borderColor = _mouseDown ? ButtonColours.ClickedBorderColour :
                               (_mouseOver ? ButtonColours.HoverBorderColour : ButtonColours.BorderColour);
@@ -172,7 +172,8 @@ namespace CustomUI {
                 // hover, and none while the button is pressed.
                 int alpha = _mouseDown ? 0 :
                                  (_mouseOver ? 40 : 60);
-                graphics.FillPath(new SolidBrush(Color.FromArgb(alpha, 255, 255, 255)), overlayPath);
+                using var overlayBrush = new SolidBrush(Color.FromArgb(alpha, 255, 255, 255));
+                graphics.FillPath(overlayBrush, overlayPath);
             }
             string txt = IsOn ? _onText : _offText;
             graphics.DrawString(txt, sf_std, ButtonColours.AnnotationTextBright, _toggleBounds, GH_TextRenderingConstants.CenterCenter);
@@ -208,18 +209,11 @@ namespace CustomUI {
                 );
             }
 
-            // The widest input port is measured so that each input pivot can be offset by that
-            // width relative to the shifted left edge.
-            var maxWidth = 0f;
-            foreach(var param in base.Owner.Params.Input) {
-                if (param.Attributes.Bounds.Width > maxWidth) maxWidth = param.Attributes.Bounds.Width;
-            }
-
             foreach (var param in base.Owner.Params.Input) {
                 var pivot = param.Attributes.Pivot;
                 var bounds = param.Attributes.Bounds;
                 param.Attributes.Pivot = new PointF(
-                    pivot.X - delta / 2 + maxWidth, pivot.Y
+                    pivot.X - delta / 2, pivot.Y
                 );
                 param.Attributes.Bounds = new RectangleF(
                     bounds.X - delta / 2, bounds.Y, bounds.Width, bounds.Height
@@ -346,6 +340,7 @@ namespace CustomUI {
             foreach (var str in spacerTxts) { 
                 if (GH_FontServer.StringWidth(str, font) + 8 > max) max = GH_FontServer.StringWidth(str, font) + 8;
             }
+            font.Dispose();
 
             return max;
         }

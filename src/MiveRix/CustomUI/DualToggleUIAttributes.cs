@@ -131,8 +131,8 @@ namespace MiveRix.CustomUI
       {
         // Font sizes are divided by GH_GraphicsUtil.UiScale, the same scaling MaxTextWidth
         // applies.
-        var font = new Font(GH_FontServer.Standard.FontFamily, GH_FontServer.Standard.Size / GH_GraphicsUtil.UiScale, FontStyle.Regular);
-        var spacerFont = new Font(GH_FontServer.Small.FontFamily, GH_FontServer.Small.Size / GH_GraphicsUtil.UiScale, FontStyle.Regular);
+        using var font = new Font(GH_FontServer.Standard.FontFamily, GH_FontServer.Standard.Size / GH_GraphicsUtil.UiScale, FontStyle.Regular);
+        using var spacerFont = new Font(GH_FontServer.Small.FontFamily, GH_FontServer.Small.Size / GH_GraphicsUtil.UiScale, FontStyle.Regular);
 
         // Draw spacer if exists
         if (!string.IsNullOrEmpty(SpacerTxt))
@@ -174,7 +174,7 @@ namespace MiveRix.CustomUI
       // A 2-unit corner radius.
       using (GraphicsPath path = RoundedRect(bounds, 2))
       {
-        var buttonColor = mouseDown ? ButtonColours.ClickedButtonColour :
+        using var buttonColor = mouseDown ? ButtonColours.ClickedButtonColour :
                              mouseOver ? ButtonColours.HoverButtonColour :
                              ButtonColours.ButtonColor;
 
@@ -194,7 +194,10 @@ namespace MiveRix.CustomUI
           // The white highlight strip fades from alpha 60 at rest to 40 on hover and vanishes
           // while pressed.
           int alpha = mouseDown ? 0 : (mouseOver ? 40 : 60);
-          graphics.FillPath(new SolidBrush(Color.FromArgb(alpha, 255, 255, 255)), overlayPath);
+          using (var overlayBrush = new SolidBrush(Color.FromArgb(alpha, 255, 255, 255)))
+          {
+            graphics.FillPath(overlayBrush, overlayPath);
+          }
         }
 
         graphics.DrawString(text, font,
@@ -237,17 +240,10 @@ namespace MiveRix.CustomUI
         );
       }
 
-      float icMaxWidth = 0;
-      foreach (IGH_Param input in Owner.Params.Input)
-      {
-        if (input.Attributes.Bounds.Width > icMaxWidth)
-          icMaxWidth = input.Attributes.Bounds.Width;
-      }
-
       foreach (IGH_Param input in Owner.Params.Input)
       {
         input.Attributes.Pivot = new PointF(
-            input.Attributes.Pivot.X - diff / 2 + icMaxWidth,
+            input.Attributes.Pivot.X - diff / 2,
             input.Attributes.Pivot.Y
         );
         input.Attributes.Bounds = new RectangleF(
@@ -418,6 +414,7 @@ namespace MiveRix.CustomUI
           val = GH_FontServer.StringWidth(txt, font) + 8;
         }
       }
+      font.Dispose();
       return val;
     }
 

@@ -231,7 +231,7 @@ namespace MiveRix.CustomUI
                 float barWidth = (float)(_allocated[i] / maxValue * maxBarWidth);
 
                 // Draw function name
-                var nameFont = new Font(FontFamilies.Sans, 9, FontStyle.None);
+                using var nameFont = new Font(FontFamilies.Sans, 9, FontStyle.None);
                 g.DrawText(nameFont, Colors.Black, textOffsetX, y + 8, $"{_names[i]}: {_required[i]:F0} m²");
 
                 // Bar
@@ -240,7 +240,7 @@ namespace MiveRix.CustomUI
                 g.DrawRectangle(Colors.Gray, rect);
 
                 // Value at end of bar
-                var valueFont = new Font(FontFamilies.Sans, 12, FontStyle.Bold);
+                using var valueFont = new Font(FontFamilies.Sans, 12, FontStyle.Bold);
                 g.DrawText(valueFont, Colors.Black, barStartX + barWidth + 10, y + 10,
                          $"{_allocated[i]:F0} m²");
             }
@@ -255,12 +255,12 @@ namespace MiveRix.CustomUI
             g.DrawRectangle(Colors.Black, totalRect);
 
             // Total used text inside bar
-            var totalUsedFont = new Font(FontFamilies.Sans, 9, FontStyle.Bold);
+            using var totalUsedFont = new Font(FontFamilies.Sans, 9, FontStyle.Bold);
             g.DrawText(totalUsedFont, Colors.White, barStartX + 10, totalY + 8,
                      $"TOTAL USED: {TotalUsed:F0} m²");
 
             // Total required value at end
-            var totalReqFont = new Font(FontFamilies.Sans, 12, FontStyle.Bold);
+            using var totalReqFont = new Font(FontFamilies.Sans, 12, FontStyle.Bold);
             g.DrawText(totalReqFont, Colors.Black, barStartX + totalWidth + 10, totalY + 10,
                      $"TOTAL REQUIRED: {TotalRequired:F0} m²");
         }

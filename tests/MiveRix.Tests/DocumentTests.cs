@@ -244,7 +244,7 @@ namespace MiveRix.Tests
             var doc = new GH_Document();
             var export = doc.Add<Export_GEOJSON>();
             export.Set("Pts", new Point3d(1, 2, 0));
-            export.Set("Crv", Line(0, 0, 10, 0));
+            export.Set("Crv", Line(0, 0, 10, 0), new LineCurve(new Point3d(3, 3, 0), new Point3d(3, 3, 0))); // no length: skipped
             export.Set("Poly", Square(10));
             export.Set("File", file);
             export.Set("Props", "{\"name\":\"well\"}", "road");

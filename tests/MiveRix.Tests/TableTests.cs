@@ -231,10 +231,22 @@ namespace MiveRix.Tests
             Assert.Equal(expected, preview.Items<string>("Prev")[0]);
         }
 
+        [Fact]
+        public void TablePreview_SizesTheCellsPastTheLastHeader()
+        {
+            var doc = new GH_Document();
+            var preview = doc.Add<Table_Preview>();
+            preview.Set("Head", "a");
+            preview.SetTree("Data", (new GH_Path(0), new object[] { "x", "1" }), (new GH_Path(1), new object[] { "yyy", "22" }));
+            doc.NewSolution(false);
+            Assert.Equal("a    " + NL + "_____" + NL + "x    1   " + NL + "yyy  22  " + NL, preview.Items<string>("Prev")[0]);
+        }
+
         [Theory]
         [InlineData("b", "a,c", "{0}:1,3|{1}:4,6")]
         [InlineData("a|c", "b", "{0}:2|{1}:5")]        // several columns, removed from the right
         [InlineData("x|c", "a,b", "{0}:1,2|{1}:4,5")]  // an unknown header is warned about, skipped
+        [InlineData("c|c", "a,b", "{0}:1,2|{1}:4,5")]  // a header named twice is removed once
         public void ColumnRemove_RemovesNamedColumns(string remove, string headers, string data)
         {
             var doc = new GH_Document();
@@ -262,6 +274,10 @@ namespace MiveRix.Tests
 
             Assert.Equal(new object[] { "parcel", "zone" }, c.Items("Uh"));
             Assert.Equal("{0}:P1,Z1|{1}:P2,Z2|{2}:P3,", Tree(c, "Ud"));
+
+            c.Set("Nh", "parcel"); // a header in both lists is kept for each column
+            doc.NewSolution(false);
+            Assert.Equal(new object[] { "parcel", "parcel" }, c.Items("Uh"));
         }
 
         [Theory]

@@ -104,10 +104,9 @@ namespace PluginTest.Utils
                 if (geo == null)
                     continue; // Skip invalid geometry
 
-                // A failed add returns Guid.Empty, which is still listed and counted in the
-                // status.
+                // A failed add returns Guid.Empty, which is neither listed nor counted.
                 var id = doc.Objects.Add(geo, attr);
-                bakedIds.Add(id);
+                if (id != Guid.Empty) bakedIds.Add(id);
             }
 
             doc.Views.Redraw();

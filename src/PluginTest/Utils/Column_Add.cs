@@ -55,9 +55,6 @@ namespace PluginTest.Utils
             // Combine headers
             List<string> updatedHeaders = new List<string>(baseHeaders);
             updatedHeaders.AddRange(newHeaders);
-            // Distinct drops repeated headers, but the row data is never deduplicated, so a header
-            // shared by both lists leaves rows one value longer than the header list.
-            updatedHeaders = updatedHeaders.Distinct().ToList();
 
             // Combine data trees
             GH_Structure<GH_String> updatedDataTree = new GH_Structure<GH_String>();

@@ -68,7 +68,7 @@ namespace PluginTest.Utils
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Header '{header} not found");
                     continue;
                 }
-                indicesToRemove.Add(index);
+                if (!indicesToRemove.Contains(index)) indicesToRemove.Add(index);
             }
 
             // Sort indices in descending order for safe removal
@@ -78,8 +78,6 @@ namespace PluginTest.Utils
             List<string> updatedHeaders = new List<string>(csvHeaders);
             foreach (int index in indicesToRemove)
             {
-                // A header named twice in the removal list adds the same index twice, which
-                // removes a second, different header here.
                 updatedHeaders.RemoveAt(index);
             }
 

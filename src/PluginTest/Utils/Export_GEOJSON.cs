@@ -264,7 +264,7 @@ namespace PluginTest.Utils
             {
                 // Sample curve at regular intervals
                 double[] parameters = curve.DivideByCount(50, true);
-                foreach (double t in parameters)
+                foreach (double t in parameters ?? new double[0])
                 {
                     vertices.Add(curve.PointAt(t));
                 }

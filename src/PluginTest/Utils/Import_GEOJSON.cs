@@ -52,7 +52,7 @@ namespace PluginTest.Utils
 
         public void SetImportActive(bool active)
         {
-            _importActive = false;
+            _importActive = active;
             _remapCtr = false;
             this.ExpireSolution(true);
         }
@@ -270,12 +270,14 @@ namespace PluginTest.Utils
                                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Unsupported geometry type: {geoType}");
                                 break;
                         }
-                        
-                        featureCount++;
                     }
                     catch (Exception ex)
                     {
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"Error processing feature {featureCount}: {ex.Message}");
+                    }
+                    finally
+                    {
+                        featureCount++;
                     }
                 }
 

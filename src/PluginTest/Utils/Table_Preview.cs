@@ -68,7 +68,7 @@ namespace PluginTest.Utils
             }
 
             // Determine column widths
-            int[] colWidths = new int[headers.Count];
+            int[] colWidths = new int[Math.Max(headers.Count, dataRows.Select(r => r.Length).DefaultIfEmpty(0).Max())];
 
             // Initialize colWidths with header lengths
             for (int j = 0; j < headers.Count; j++)
@@ -79,8 +79,6 @@ namespace PluginTest.Utils
             // Update colWidths based on data rows
             for (int i = 0; i < dataRows.Count; i++)
             {
-                // A row longer than the header list goes past colWidths and throws
-                // IndexOutOfRangeException.
                 for (int j = 0; j < dataRows[i].Length; j++)
                 {
                     if (dataRows[i][j].Length > colWidths[j])

@@ -87,7 +87,7 @@ namespace PluginTest.Utils
             try
             {
                 // Create new workbook
-                var workbook = new XLWorkbook();
+                using var workbook = new XLWorkbook();
                 var worksheet = workbook.Worksheets.Add("Export");
 
                 // Write headers

@@ -195,6 +195,25 @@ namespace MiveRix.Tests
         }
 
         [Fact]
+        public void RoadOffset_SkipsABranchWithoutWidths_AndACurveWithAFailedOffset()
+        {
+            var doc = NewDoc();
+            var offset = doc.Add<Road_Offset>();
+            offset.SetTree("Crv", (new GH_Path(0), new object[] { Poly(0, 0, 10, 0) }), (new GH_Path(1), new object[] { Poly(0, 20, 10, 20) }));
+            offset.SetTree("Wd", (new GH_Path(0), new object[] { 2.0 }));
+            // A U-turn 4 across and 10 wide has no inner offset: it gives no strip and no width.
+            var uTurn = doc.Add<Road_Offset>();
+            uTurn.Set("Crv", Poly(0, 0, 4, 0, 4, 4, 0, 4), Poly(20, 0, 40, 0));
+            uTurn.Set("Wd", 10.0, 2.0);
+            doc.NewSolution(false);
+
+            Assert.Equal(new[] { 20.0 }, offset.Items<Curve>("O").Select(s => Math.Round(Area(s), 6)));
+            Assert.Single(offset.Warnings());
+            Assert.Equal(new[] { 40.0 }, uTurn.Items<Curve>("O").Select(s => Math.Round(Area(s), 6)));
+            Assert.Equal(new[] { 2.0 }, uTurn.Items<double>("Wd"));
+        }
+
+        [Fact]
         public void RoadChamferAndFillet_FedByRoadOffset_GiveClosedOutlines()
         {
             var doc = NewDoc();
@@ -250,7 +269,12 @@ namespace MiveRix.Tests
             ratios.Set("ctBld", P(9.5, 9), P(-9.5, -9));
             ratios.Set("areaBld", 33.0, 66.0);
             ratios.Set("floorBld", 4.0, 2.0);
+            var noRoad = doc.Add<Extract_Parcel>();
+            noRoad.Set("Rd", Poly(0, 0, 5, 5));
+            noRoad.Set("S", Rect(-15, -15, 15, 15));
             doc.NewSolution(false);
+
+            Assert.Equal(new[] { "No closed planar road curves found in Roads." }, noRoad.Errors());
 
             // Four 11x12 corner parcels, labelled at their centres, then the other road.
             Assert.Equal(new[] { 132.0, 132, 132, 132, 4 }, extract.Items<double>("A").Select(a => Math.Round(a, 6)));

@@ -37,8 +37,8 @@ namespace MiveRix.Design
         }
 
         /// <summary>
-        /// Trees are matched by path and items by index; a type or floor entry missing at that
-        /// index counts as "" or 0 and the curve is skipped.
+        /// Trees are matched by path and items by index; a type or floor entry missing or null at
+        /// that index counts as "" or 0 and the curve is skipped.
         /// </summary>
         protected override void SolveInstance(IGH_DataAccess DA)
         {
@@ -77,8 +77,8 @@ namespace MiveRix.Design
                 {
                     Curve crv = curves[j]?.Value;
                     // Matching ignores case, so "Landed" and "LANDED" both count.
-                    string type = j < types.Count ? types[j].Value.ToLower() : "";
-                    int floorCount = j < floors.Count ? floors[j].Value : 0;
+                    string type = j < types.Count ? types[j]?.Value?.ToLower() ?? "" : "";
+                    int floorCount = j < floors.Count ? floors[j]?.Value ?? 0 : 0;
 
                     // Null curves, zero or negative floor counts and unknown types produce
                     // nothing.
@@ -113,8 +113,8 @@ namespace MiveRix.Design
                 for (int j = 0; j < curves.Count; j++)
                 {
                     Curve crv = curves[j]?.Value;
-                    string type = j < types.Count ? types[j].Value.ToLower() : "";
-                    int floorCount = j < floors.Count ? floors[j].Value : 0;
+                    string type = j < types.Count ? types[j]?.Value?.ToLower() ?? "" : "";
+                    int floorCount = j < floors.Count ? floors[j]?.Value ?? 0 : 0;
 
                     if (crv == null || floorCount <= 0 || type != "tower") continue;
 

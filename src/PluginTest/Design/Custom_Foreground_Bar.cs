@@ -90,12 +90,11 @@ namespace PluginTest.Design
                 _resLength.Add(scaledLength);
             }
 
-            // The total is not guarded against zero, so values summing to zero give infinite or
-            // NaN ratios.
+            // Values summing to zero give every item a zero share.
             double total = _values.Sum();
             foreach (var val in _values)
             {
-                _resRatio.Add(val / total);
+                _resRatio.Add(total == 0 ? 0 : val / total);
             }
         }
 

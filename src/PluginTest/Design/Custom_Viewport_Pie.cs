@@ -122,9 +122,7 @@ namespace PluginTest.Design
                     double angle = startAngle + step * (segAngle / steps);
                     double x = _center.X + _radius * Math.Cos(angle);
                     double y = _center.Y + _radius * Math.Sin(angle);
-                    // Arc points use Z = 0 while the center keeps its own Z, so a center off the
-                    // XY plane gives tilted slices.
-                    pts.Add(new Point3d(x, y, 0));
+                    pts.Add(new Point3d(x, y, _center.Z));
                 }
                 // Closing back on the center makes the polygon a wedge and lets the outline draw
                 // both straight edges.

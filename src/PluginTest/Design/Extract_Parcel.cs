@@ -42,8 +42,7 @@ namespace PluginTest.Design
             var tempRds = new List<Curve>();
             var tempAreas = new List<double>();
 
-            // Only closed planar roads with a computable area are kept; the others are dropped
-            // without a message.
+            // Only closed planar roads with a computable area are kept; the others are dropped.
             foreach (var rd in roads)
             {
                 if (rd.IsClosed && rd.IsPlanar())
@@ -66,7 +65,11 @@ namespace PluginTest.Design
             var rdResult = new List<Curve>();
             double tolerance = Rhino.RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
 
-            // Fails when no road passes the filter, because the sorted list is then empty.
+            if (rdsSorted.Count == 0)
+            {
+                AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "No closed planar road curves found in Roads.");
+                return;
+            }
             var parcel1 = Curve.CreateBooleanDifference(site, rdsSorted[0], tolerance);
             if (parcel1 != null) rdResult.AddRange(parcel1);
             rdsSorted.RemoveAt(0);
@@ -74,6 +77,7 @@ namespace PluginTest.Design
             // points like the parcels do.
             rdResult.AddRange(rdsSorted);
 
+            var parcels = new List<Curve>();
             var centroids = new List<Point3d>();
             var areas = new List<double>();
 
@@ -139,13 +143,13 @@ namespace PluginTest.Design
                 if (!pt_In.IsValid)
                     pt_In = centroid;
 
-                // Curves skipped above add no area or point, so these lists can be shorter than
-                // the parcel list and misaligned with it.
+                // Curves skipped above are left out of all three outputs, so the lists stay aligned.
+                parcels.Add(crv);
                 centroids.Add(pt_In);
                 areas.Add(area);
             }
 
-            DA.SetDataList(0, rdResult);
+            DA.SetDataList(0, parcels);
             DA.SetDataList(1, centroids);
             DA.SetDataList(2, areas);
         }

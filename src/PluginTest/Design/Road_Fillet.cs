@@ -197,6 +197,9 @@ namespace PluginTest.Design
                 }
             }
 
+            // With no piece cut, the closed union curve passes through unchanged.
+            if (splitCurves.Length == 0 && unionCurve.IsClosed) joinedCurves.Add(unionCurve);
+
             DA.SetDataList(0, circles);
             DA.SetDataList(1, filletLines);
             DA.SetDataList(2, joinedCurves);

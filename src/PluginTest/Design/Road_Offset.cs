@@ -54,12 +54,16 @@ namespace PluginTest.Design
             {
                 var curveList = curvesTree.get_Branch(path).Cast<GH_Curve>().ToList();
                 var widthList = widthsTree.PathExists(path) ? widthsTree.get_Branch(path).Cast<GH_Number>().ToList() : new List<GH_Number>();
+                if (curveList.Count > 0 && widthList.Count == 0)
+                {
+                    AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, $"No widths for the curves in branch {path}; they are skipped.");
+                    continue;
+                }
 
                 // 너비는 curve 1:1 대응
                 List<double> paths = new List<double>();
                 // When the counts differ, widths are reused cyclically: 5 curves with widths {6,
-                // 8} get 6, 8, 6, 8, 6. A branch with curves but no widths makes the modulo divide
-                // by zero.
+                // 8} get 6, 8, 6, 8, 6.
                 if (curveList.Count != widthList.Count)
                 {
                     for (int i = 0; i < curveList.Count; i++)
@@ -80,9 +84,8 @@ namespace PluginTest.Design
 
                 for (int i = 0; i < curveList.Count; i++)
                 {
-                    // A skipped curve leaves no entry in either offset list, so the later index
-                    // pairing of outer and inner offsets stays aligned only while both offsets of
-                    // every other curve succeed.
+                    // A skipped curve, or one whose offset fails on either side, leaves no entry in
+                    // either offset list or the widths, so the later index pairing stays aligned.
                     if (curveList[i] == null || curveList[i].Value == null) continue;
 
                     double width = paths[i];
@@ -90,21 +93,14 @@ namespace PluginTest.Design
 
                     // 외곽선
                     Curve[] outer = srcCurve.Offset(Plane.WorldXY, width / 2, 0.1, CurveOffsetCornerStyle.Round);
-                    if (outer != null && outer.Length > 0)
+                    // 내곽선
+                    Curve[] inner = srcCurve.Offset(Plane.WorldXY, -width / 2, 0.1, CurveOffsetCornerStyle.Round);
+                    if (outer != null && outer.Length > 0 && inner != null && inner.Length > 0)
                     {
                         var nurbsOuter = outer[0].ToNurbsCurve();
                         outerOffsets.Add(new GH_Curve(nurbsOuter));
-                    }
-
-                    // 내곽선
-                    Curve[] inner = srcCurve.Offset(Plane.WorldXY, -width / 2, 0.1, CurveOffsetCornerStyle.Round);
-                    if (inner != null && inner.Length > 0)
-                    {
                         var nurbsInner = inner[0].ToNurbsCurve();
                         innerOffsets.Add(new GH_Curve(nurbsInner));
-                        // The width is recorded only when the inner offset succeeds, so the Widths
-                        // output can be shorter than the curve input and does not follow the outer
-                        // offsets.
                         outWidths.Add(width);
                     }
                 }

@@ -300,7 +300,7 @@ namespace MiveRix.Design
                         stream.CopyTo(fileStream);
                     }
 
-                    var file = Rhino.FileIO.File3dm.Read(tempPath);
+                    using var file = Rhino.FileIO.File3dm.Read(tempPath);
                     // The delete is skipped if the read throws, which leaves the temp file behind.
                     File.Delete(tempPath);
 

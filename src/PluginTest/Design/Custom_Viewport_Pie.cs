@@ -143,7 +143,7 @@ namespace PluginTest.Design
                 var plane = Plane.WorldXY;
                 plane.Origin = new Point3d(tx2, ty, _center.Z);
                 var text = $"{_labels[i]} {_ratios[i]:P0}";
-                var text3d = new Rhino.Display.Text3d(text, plane, _textSize)
+                using var text3d = new Rhino.Display.Text3d(text, plane, _textSize)
                 {
                     FontFace = _font
                 };

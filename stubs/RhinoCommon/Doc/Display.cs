@@ -151,7 +151,7 @@ namespace Rhino.Display
     }
 
     /// <summary>Text placed on a plane in the model, of a height in model units.</summary>
-    public class Text3d
+    public class Text3d : IDisposable
     {
         public Text3d(string text, Plane plane, double height)
         {
@@ -168,5 +168,8 @@ namespace Rhino.Display
 
         /// <summary>The font family name; a generic sans-serif font when not set.</summary>
         public string FontFace { get; set; }
+
+        /// <summary>Rhino frees the text's native memory here; this stand-in holds none.</summary>
+        public void Dispose() { }
     }
 }

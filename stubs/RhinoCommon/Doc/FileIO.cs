@@ -9,9 +9,12 @@ using Rhino.Geometry;
 namespace Rhino.FileIO
 {
     /// <summary>The contents of a .3dm file: its objects.</summary>
-    public class File3dm
+    public class File3dm : IDisposable
     {
         public File3dmObjectTable Objects { get; } = new File3dmObjectTable();
+
+        /// <summary>Rhino frees the file's native memory here; this stand-in holds none.</summary>
+        public void Dispose() { }
 
         /// <summary>
         /// Reads the file. An empty file holds no model and gives no objects; the openNURBS

@@ -70,10 +70,10 @@ namespace MiveRix.CustomUI
           )
       );
 
-      float WDT_SPACER = string.IsNullOrEmpty(SpacerTxt) ? 0 : GH_FontServer.StringWidth(SpacerTxt, GH_FontServer.Small);
+      float spacerWidth = string.IsNullOrEmpty(SpacerTxt) ? 0 : GH_FontServer.StringWidth(SpacerTxt, GH_FontServer.Small);
       // The extra 20 leaves a margin around the widest caption; e.g. an 80-wide caption asks for
       // at least 100.
-      float minWidth = Math.Max(contentWidth, WDT_SPACER) + 20;
+      float minWidth = Math.Max(contentWidth, spacerWidth) + 20;
 
       // Widening must come before the toggle rectangles are built, because they copy Bounds.X and
       // Bounds.Width.

@@ -403,19 +403,19 @@ namespace MiveRix.CustomUI
     /// </summary>
     public static float MaxTextWidth(List<string> spacerTxts, Font font)
     {
-      float val = 0;
+      float maxWidth = 0;
 
       font = new Font(font.FontFamily, font.Size / GH_GraphicsUtil.UiScale, FontStyle.Regular);
 
       foreach (string txt in spacerTxts)
       {
-        if (GH_FontServer.StringWidth(txt, font) + 8 > val)
+        if (GH_FontServer.StringWidth(txt, font) + 8 > maxWidth)
         {
-          val = GH_FontServer.StringWidth(txt, font) + 8;
+          maxWidth = GH_FontServer.StringWidth(txt, font) + 8;
         }
       }
       font.Dispose();
-      return val;
+      return maxWidth;
     }
 
     /// <summary>

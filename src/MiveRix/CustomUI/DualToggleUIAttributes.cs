@@ -357,40 +357,39 @@ namespace MiveRix.CustomUI
     /// </summary>
     private static GraphicsPath RoundedRect(RectangleF bounds, int radius, bool overlay = false)
     {
-      var r = new RectangleF(bounds.X, bounds.Y, bounds.Width, bounds.Height);
       var diameter = radius * 2;
       var size = new Size(diameter, diameter);
       // The arc box is taken before the overlay height change, which does not affect its top-left
       // placement.
-      var arc = new RectangleF(r.Location, size);
+      var arc = new RectangleF(bounds.Location, size);
       var path = new GraphicsPath();
 
       if (overlay)
       {
-        r.Height = diameter;
+        bounds.Height = diameter;
       }
 
       if (radius == 0)
       {
-        path.AddRectangle(r);
+        path.AddRectangle(bounds);
         return path;
       }
 
       path.AddArc(arc, 180, 90);
-      arc.X = r.Right - diameter;
+      arc.X = bounds.Right - diameter;
       path.AddArc(arc, 270, 90);
 
       if (!overlay)
       {
-        arc.Y = r.Bottom - diameter;
+        arc.Y = bounds.Bottom - diameter;
         path.AddArc(arc, 0, 90);
 
-        arc.X = r.Left;
+        arc.X = bounds.Left;
         path.AddArc(arc, 90, 90);
       }
       else
       {
-        path.AddLine(new PointF(r.X + r.Width, r.Y + r.Height), new PointF(r.X, r.Y + r.Height));
+        path.AddLine(new PointF(bounds.X + bounds.Width, bounds.Y + bounds.Height), new PointF(bounds.X, bounds.Y + bounds.Height));
       }
 
       path.CloseFigure();

@@ -63,10 +63,9 @@ namespace MiveRix.SSED
                 return;
             }
 
-            Guid id = geomGoo.ReferenceID;
             // Looks the object up in the active document; if it was deleted after being
             // referenced, an error is raised.
-            RhinoObject obj = RhinoDoc.ActiveDoc.Objects.Find(id);
+            RhinoObject obj = RhinoDoc.ActiveDoc.Objects.Find(geomGoo.ReferenceID);
             if (obj == null)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Rhino object not found.");
@@ -87,8 +86,7 @@ namespace MiveRix.SSED
             // Get the object's layer name
             string layerName = "";
             // An index with no matching layer leaves the layer name empty rather than failing.
-            int layerIndex = obj.Attributes.LayerIndex;
-            Layer layer = RhinoDoc.ActiveDoc.Layers.FindIndex(layerIndex);
+            Layer layer = RhinoDoc.ActiveDoc.Layers.FindIndex(obj.Attributes.LayerIndex);
             if (layer != null)
                 layerName = layer.Name;
 

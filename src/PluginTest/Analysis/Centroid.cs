@@ -89,14 +89,12 @@ namespace PluginTest.Analysis
 
                             foreach (var candidate in validCandidates)
                             {
-                                double distanceToBoundary;
-                                // The out value is the curve parameter of the closest point, not a
-                                // distance; the next lines turn it into a real distance.
-                                bool foundClosest = crv.ClosestPoint(candidate, out distanceToBoundary);
+                                double closestParameter;
+                                bool foundClosest = crv.ClosestPoint(candidate, out closestParameter);
 
                                 if (foundClosest)
                                 {
-                                    Point3d closestBoundaryPoint = crv.PointAt(distanceToBoundary);
+                                    Point3d closestBoundaryPoint = crv.PointAt(closestParameter);
                                     double actualDistance = candidate.DistanceTo(closestBoundaryPoint);
 
                                     // Strict greater-than keeps the first candidate found when

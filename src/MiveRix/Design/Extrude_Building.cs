@@ -88,11 +88,11 @@ namespace MiveRix.Design
                     {
                         // Floor f sits at f * height; with 3.5 per floor, floor 2 starts at 7.0.
                         double zOffset = f * floorHeight;
-                        Brep breps = CreateCappedBox(crv, zOffset, floorHeight);
-                        if (breps != null)
+                        Brep brep = CreateCappedBox(crv, zOffset, floorHeight);
+                        if (brep != null)
                         {
-                            allBreps.Append(new GH_Brep(breps), path);
-                            landedBreps.Append(new GH_Brep(breps), path);
+                            allBreps.Append(new GH_Brep(brep), path);
+                            landedBreps.Append(new GH_Brep(brep), path);
                         }
                     }
 
@@ -144,11 +144,11 @@ namespace MiveRix.Design
                     {
                         // E.g. base 14.0 and 3.5 floors put tower floor 1 at 17.5.
                         double zOffset = baseZ + f * floorHeight;
-                        Brep breps = CreateCappedBox(crv, zOffset, floorHeight);
-                        if (breps != null)
+                        Brep brep = CreateCappedBox(crv, zOffset, floorHeight);
+                        if (brep != null)
                         {
-                            allBreps.Append(new GH_Brep(breps), path);
-                            towerBreps.Append(new GH_Brep(breps), path);
+                            allBreps.Append(new GH_Brep(brep), path);
+                            towerBreps.Append(new GH_Brep(brep), path);
                         }
                     }
                 }

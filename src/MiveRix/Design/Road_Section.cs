@@ -126,7 +126,7 @@ namespace MiveRix.Design
                 _annotations.Add((label, textPosition, txtheight));
             }
             // The width label sits at y = -0.5, above the main label, at 70% of the text height.
-            void AddLabel2(string label, double width, double height)
+            void AddWidthLabel(string label, double width, double height)
             {
                 Point3d textPosition = new Point3d(x + width / 2, -0.5, 0);
 
@@ -145,7 +145,7 @@ namespace MiveRix.Design
                 // same sum. With the default 1.5 + 0.5 it reads "2m".
                 AddSectionTicks(pedWidth + curbWidth);
                 AddLabel("Pedestrian", pedWidth, txtheight);
-                AddLabel2($"{pedWidth+curbWidth:0.##}m", pedWidth, txtheight);
+                AddWidthLabel($"{pedWidth+curbWidth:0.##}m", pedWidth, txtheight);
                 x += pedWidth;
             }
             for (int i = 0; i < pedCount; i++)
@@ -174,7 +174,7 @@ namespace MiveRix.Design
                 TryPlaceGeometry(carA, headwayWidth, reducedHeight);
                 AddSectionTicks(headwayWidth);
                 AddLabel("Headway", headwayWidth, txtheight);
-                AddLabel2($"{headwayWidth:0.##}m", headwayWidth, txtheight);
+                AddWidthLabel($"{headwayWidth:0.##}m", headwayWidth, txtheight);
                 x += headwayWidth;
             }
             for (int i = 0; i < headwayCount; i++)
@@ -192,7 +192,7 @@ namespace MiveRix.Design
                 TryPlaceGeometry(tree, islandWidth, height);
                 AddSectionTicks(islandWidth);
                 AddLabel("Island", islandWidth, txtheight);
-                AddLabel2($"{islandWidth:0.##}m", islandWidth, txtheight);
+                AddWidthLabel($"{islandWidth:0.##}m", islandWidth, txtheight);
                 x += islandWidth;
             }
 
@@ -213,7 +213,7 @@ namespace MiveRix.Design
                 TryPlaceGeometry(carB, headwayWidth, reducedHeight);
                 AddSectionTicks(headwayWidth);
                 AddLabel("Headway", headwayWidth, txtheight);
-                AddLabel2($"{headwayWidth:0.##}m", headwayWidth, txtheight);
+                AddWidthLabel($"{headwayWidth:0.##}m", headwayWidth, txtheight);
                 x += headwayWidth;
             }
             for (int i = 0; i < headwayCount; i++)
@@ -241,7 +241,7 @@ namespace MiveRix.Design
                 rects.Add(MakeRect(x, pedWidth, height));
                 TryPlaceGeometry(tree, pedWidth, height);
                 AddLabel("Pedestrian", pedWidth, txtheight);
-                AddLabel2($"{pedWidth + curbWidth:0.##}m", pedWidth, txtheight);
+                AddWidthLabel($"{pedWidth + curbWidth:0.##}m", pedWidth, txtheight);
                 x += pedWidth;
             }
             for (int i = 0; i < pedCount; i++)

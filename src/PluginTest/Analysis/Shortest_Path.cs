@@ -233,10 +233,10 @@ namespace PluginTest.Analysis
                     {
                         // Resize the image to 25x25 pixels
                         Bitmap resizedImage = new Bitmap(25, 25);
-                        using (Graphics graph = Graphics.FromImage(resizedImage))
+                        using (Graphics graphics = Graphics.FromImage(resizedImage))
                         {
-                            graph.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
-                            graph.DrawImage(originalImage, 0, 0, 25, 25);
+                            graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
+                            graphics.DrawImage(originalImage, 0, 0, 25, 25);
                         }
                         return resizedImage;
                     }

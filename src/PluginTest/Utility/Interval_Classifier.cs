@@ -34,7 +34,7 @@ namespace PluginTest.Utility {
         /// </summary>
         protected override void SolveInstance(IGH_DataAccess DA) {
             var InputNumbers = new List<double>();
-            int IntervalSeg = 1;
+            int segmentCount = 1;
 
             // An empty list would make Min and Max throw, so it is rejected before any
             // computation.
@@ -44,7 +44,7 @@ namespace PluginTest.Utility {
             }
 
             // The segment count is a divisor and loop bound, so values below 1 are refused.
-            if (!DA.GetData(1, ref IntervalSeg) || IntervalSeg < 1) {
+            if (!DA.GetData(1, ref segmentCount) || segmentCount < 1) {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Number of segments must be greater than 0.");
                 return;
             }
@@ -53,15 +53,15 @@ namespace PluginTest.Utility {
             double max = InputNumbers.Max();
             // Equal widths across the data range. For min 0, max 10 and 4 segments, each segment
             // is 2.5 wide.
-            double segLen = (max - min) / IntervalSeg;
+            double segLen = (max - min) / segmentCount;
 
             List<string> segments = new();
 
-            for (int i = 0; i < IntervalSeg; i++) {
+            for (int i = 0; i < segmentCount; i++) {
                 double intervalMin = min + i * segLen;
                 // The last upper bound is set to max exactly, so rounding drift from repeated
                 // adding cannot leave the top value outside the final interval.
-                double intervalMax = i == IntervalSeg - 1 ? max : intervalMin + segLen;
+                double intervalMax = i == segmentCount - 1 ? max : intervalMin + segLen;
                 // Labels are rounded to one decimal, so narrow ranges can show identical bounds.
                 // If all numbers are equal, every label reads the same value.
                 string label = $"{intervalMin:F1}-{intervalMax:F1}";

@@ -74,10 +74,10 @@ namespace PluginTest.Utility
                 {
                     // A null item compares as the empty string, so it matches only when the mask
                     // list holds an empty string.
-                    string t = (textBranch[j] as GH_String)?.Value ?? "";
+                    string textVal = (textBranch[j] as GH_String)?.Value ?? "";
                     // Matching is exact and case-sensitive; a linear search per item, so cost
                     // grows with mask count times item count.
-                    bool match = masks.Contains(t);
+                    bool match = masks.Contains(textVal);
 
                     boolStructure.Append(new GH_Boolean(match), path);
 

@@ -88,17 +88,17 @@ namespace PluginTest.Utils
             foreach (GH_Path path in csvDataTree.Paths)
             {
                 // Get the branch data
-                List<GH_String> csvData = csvDataTree.get_Branch(path).Cast<GH_String>().ToList();
+                List<GH_String> rowData = csvDataTree.get_Branch(path).Cast<GH_String>().ToList();
 
                 // Create updated data by filtering out removed columns
                 List<string> updatedData = new List<string>();
-                for (int i = 0; i < csvData.Count; i++)
+                for (int i = 0; i < rowData.Count; i++)
                 {
                     // Contains is a linear scan per cell, so cost is cells times removed columns;
                     // duplicates in the list do not affect this filter.
                     if (!indicesToRemove.Contains(i))
                     {
-                        updatedData.Add(csvData[i].Value);
+                        updatedData.Add(rowData[i].Value);
                     }
                 }
 

@@ -362,10 +362,9 @@ namespace PluginTest.Utils
                                 // Ensure ring is closed
                                 if (vertices.Count > 0)
                                 {
-                                    var first = vertices[0];
                                     // A closing point is appended only if the gap exceeds 0.001,
                                     // so an existing near-duplicate end point is kept as it is.
-                                    if (first.DistanceTo(vertices[vertices.Count - 1]) > 0.001)
+                                    if (vertices[0].DistanceTo(vertices[vertices.Count - 1]) > 0.001)
                                     {
                                         vertices.Add(vertices[0]);
                                     }
@@ -432,8 +431,7 @@ namespace PluginTest.Utils
                         // Ensure closing point
                         if (vertices.Count > 0)
                         {
-                            var first = vertices[0];
-                            if (first.DistanceTo(vertices[vertices.Count - 1]) > 0.001)
+                            if (vertices[0].DistanceTo(vertices[vertices.Count - 1]) > 0.001)
                             {
                                 vertices.Add(vertices[0]);
                             }

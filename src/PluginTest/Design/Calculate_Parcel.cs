@@ -59,7 +59,7 @@ namespace PluginTest.Design
 
             // Output trees
             var totalAreaTree = new GH_Structure<GH_Number>();
-            var totalBCRTree = new GH_Structure<GH_Number>();
+            var floorsTree = new GH_Structure<GH_Number>();
             var totalGFATree = new GH_Structure<GH_Number>();
 
             // Track parcel areas and errors
@@ -99,7 +99,7 @@ namespace PluginTest.Design
                     parcelTotals[parcelPath] = parcelTotal;
 
                     var localAreas = new List<double>();
-                    var localFARs = new List<double>();
+                    var localFloors = new List<double>();
                     var localGFAs = new List<double>();
 
                     // Evaluate which points lie within the curve
@@ -120,7 +120,7 @@ namespace PluginTest.Design
                         if (containment == PointContainment.Inside || containment == PointContainment.Coincident)
                         {
                             localAreas.Add(area);
-                            localFARs.Add(flr);
+                            localFloors.Add(flr);
                             localGFAs.Add(gfa);
                             // Indices are stored in a set, so a building inside several parcels
                             // still counts once when the unplaced buildings are counted below.
@@ -133,17 +133,17 @@ namespace PluginTest.Design
                     if (localAreas.Count == 0)
                     {
                         localAreas.Add(0.0);
-                        localFARs.Add(0.0);
+                        localFloors.Add(0.0);
                         localGFAs.Add(0.0);
                     }
 
                     // Floor counts are sorted in descending order so that the first element is the
                     // tallest building in the parcel.
-                    localFARs.Sort();
-                    localFARs.Reverse();
+                    localFloors.Sort();
+                    localFloors.Reverse();
 
                     totalAreaTree.AppendRange(localAreas.Select(x => new GH_Number(x)), parcelPath);
-                    totalBCRTree.AppendRange(localFARs.Select(x => new GH_Number(x)), parcelPath);
+                    floorsTree.AppendRange(localFloors.Select(x => new GH_Number(x)), parcelPath);
                     totalGFATree.AppendRange(localGFAs.Select(x => new GH_Number(x)), parcelPath);
                 }
             }
@@ -176,12 +176,12 @@ namespace PluginTest.Design
                 // Each branch of these trees belongs to exactly one parcel, so every output tree
                 // below has one number per parcel.
                 var areaList = totalAreaTree.get_Branch(path).Cast<GH_Number>().Select(n => n.Value).ToList();
-                var farList = totalBCRTree.get_Branch(path).Cast<GH_Number>().Select(n => n.Value).ToList();
+                var floorList = floorsTree.get_Branch(path).Cast<GH_Number>().Select(n => n.Value).ToList();
                 var gfaList = totalGFATree.get_Branch(path).Cast<GH_Number>().Select(n => n.Value).ToList();
 
                 double totalArea = areaList.Sum();
                 double totalGFA = gfaList.Sum();
-                double maxF = farList.FirstOrDefault(); // because it's sorted
+                double maxF = floorList.FirstOrDefault(); // because it's sorted
 
                 // The 1e-6 fallback avoids dividing by zero if no area was stored for a path.
                 double parcelTotal = parcelTotals.ContainsKey(path) ? parcelTotals[path] : 1e-6;

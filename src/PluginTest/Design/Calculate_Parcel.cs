@@ -63,7 +63,7 @@ namespace PluginTest.Design
             var totalGFATree = new GH_Structure<GH_Number>();
 
             // Track parcel areas and errors
-            var parcelTotals = new Dictionary<GH_Path, double>();
+            var parcelAreas = new Dictionary<GH_Path, double>();
             var containedIndices = new HashSet<int>();
             int failedCurves = 0;
 
@@ -91,12 +91,12 @@ namespace PluginTest.Design
                         continue;
                     }
 
-                    double parcelTotal = amp.Area;
+                    double parcelArea = amp.Area;
                     // Each curve gets its own branch made by appending its index to the input
                     // path, so several parcels in one input branch stay separate; for example,
                     // curve 2 in branch {0} gives {0;2}.
                     var parcelPath = new GH_Path(path.AppendElement(c));
-                    parcelTotals[parcelPath] = parcelTotal;
+                    parcelAreas[parcelPath] = parcelArea;
 
                     var localAreas = new List<double>();
                     var localFloors = new List<double>();
@@ -184,13 +184,13 @@ namespace PluginTest.Design
                 double maxF = floorList.FirstOrDefault(); // because it's sorted
 
                 // The 1e-6 fallback avoids dividing by zero if no area was stored for a path.
-                double parcelTotal = parcelTotals.ContainsKey(path) ? parcelTotals[path] : 1e-6;
+                double parcelArea = parcelAreas.ContainsKey(path) ? parcelAreas[path] : 1e-6;
 
                 // Coverage is footprint over parcel area; for example, 300 over 1000 gives 0.3.
-                double bcr = Math.Round(totalArea / parcelTotal, 2);   // 2 decimal place
+                double bcr = Math.Round(totalArea / parcelArea, 2);   // 2 decimal place
                 // FAR is total floor area over parcel area; for example, 300 at 4 floors, or 1200,
                 // over 1000 gives 1.2.
-                double far = Math.Round(totalGFA / parcelTotal, 2);    // 2 decimal place
+                double far = Math.Round(totalGFA / parcelArea, 2);    // 2 decimal place
 
                 fpTree.Append(new GH_Number(totalArea), path);
                 bcrTree.Append(new GH_Number(bcr), path);

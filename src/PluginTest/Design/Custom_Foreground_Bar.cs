@@ -159,8 +159,8 @@ namespace PluginTest.Design
             display.Draw2dRectangle(rect, _txtColor, def_border, _rectColor[index]);
 
             // Draw label
-            var centerPt = new Point2d(anchorX + 3, anchorY + 10);
-            display.Draw2dText(_txtItems[index], _txtColor, centerPt, false, txt_size, font_family);
+            var labelPt = new Point2d(anchorX + 3, anchorY + 10);
+            display.Draw2dText(_txtItems[index], _txtColor, labelPt, false, txt_size, font_family);
 
             // Draw value
             var valPt = new Point2d(rect.Right + 10, anchorY + 2);

@@ -136,12 +136,12 @@ namespace PluginTest.Design
                 double midAngle = startAngle + segAngle / 2;
                 // Labels sit at 110% of the radius along the mid angle of the slice, just outside
                 // its arc.
-                double tx = _radius * 1.1;
-                double tx2 = _center.X + tx * Math.Cos(midAngle);
-                double ty = _center.Y + tx * Math.Sin(midAngle);
+                double labelRadius = _radius * 1.1;
+                double labelX = _center.X + labelRadius * Math.Cos(midAngle);
+                double labelY = _center.Y + labelRadius * Math.Sin(midAngle);
 
                 var plane = Plane.WorldXY;
-                plane.Origin = new Point3d(tx2, ty, _center.Z);
+                plane.Origin = new Point3d(labelX, labelY, _center.Z);
                 var text = $"{_labels[i]} {_ratios[i]:P0}";
                 using var text3d = new Rhino.Display.Text3d(text, plane, _textSize)
                 {

@@ -39,29 +39,29 @@ namespace PluginTest.Design
             if (!DA.GetDataList(0, roads)) return;
             if (!DA.GetData(1, ref site)) return;
 
-            var tempRds = new List<Curve>();
-            var tempAreas = new List<double>();
+            var closedRoads = new List<Curve>();
+            var roadAreas = new List<double>();
 
             // Only closed planar roads with a computable area are kept; the others are dropped.
             foreach (var rd in roads)
             {
                 if (rd.IsClosed && rd.IsPlanar())
                 {
-                    var mc = AreaMassProperties.Compute(rd);
-                    if (mc != null)
+                    var amp = AreaMassProperties.Compute(rd);
+                    if (amp != null)
                     {
-                        tempAreas.Add(mc.Area);
-                        tempRds.Add(rd);
+                        roadAreas.Add(amp.Area);
+                        closedRoads.Add(rd);
                     }
                 }
             }
 
-            var sortedIndices = Enumerable.Range(0, tempAreas.Count).ToList();
+            var sortedIndices = Enumerable.Range(0, roadAreas.Count).ToList();
             // Sorts indices by area, largest first, so the first road is the one subtracted from
             // the site.
-            sortedIndices.Sort((a, b) => tempAreas[b].CompareTo(tempAreas[a]));
+            sortedIndices.Sort((a, b) => roadAreas[b].CompareTo(roadAreas[a]));
 
-            var rdsSorted = sortedIndices.Select(i => tempRds[i]).ToList();
+            var rdsSorted = sortedIndices.Select(i => closedRoads[i]).ToList();
             var rdResult = new List<Curve>();
             double tolerance = Rhino.RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
 
@@ -70,8 +70,8 @@ namespace PluginTest.Design
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "No closed planar road curves found in Roads.");
                 return;
             }
-            var parcel1 = Curve.CreateBooleanDifference(site, rdsSorted[0], tolerance);
-            if (parcel1 != null) rdResult.AddRange(parcel1);
+            var siteParcels = Curve.CreateBooleanDifference(site, rdsSorted[0], tolerance);
+            if (siteParcels != null) rdResult.AddRange(siteParcels);
             rdsSorted.RemoveAt(0);
             // The remaining roads are output unchanged, after the parcels, and get areas and label
             // points like the parcels do.
@@ -101,30 +101,30 @@ namespace PluginTest.Design
                     if (ms != null) meshes.AddRange(ms);
                 }
 
-                var point3DsIn = new List<Point3d>();
+                var insidePoints = new List<Point3d>();
                 foreach (var mesh in meshes)
                 {
                     if (mesh != null && mesh.IsValid)
                     {
                         for (int i = 0; i < mesh.Faces.Count; i++)
                         {
-                            Point3d t = mesh.Faces.GetFaceCenter(i);
+                            Point3d faceCenter = mesh.Faces.GetFaceCenter(i);
                             // Keeps only mesh face centers strictly inside the curve, tested on
                             // the world XY plane with a fixed 0.01 tolerance.
-                            if (crv.Contains(t, Plane.WorldXY, 0.01) == PointContainment.Inside)
+                            if (crv.Contains(faceCenter, Plane.WorldXY, 0.01) == PointContainment.Inside)
                             {
-                                point3DsIn.Add(t);
+                                insidePoints.Add(faceCenter);
                             }
                         }
                     }
                 }
 
                 double maxDist = 0.0;
-                Point3d pt_In = Point3d.Unset;
+                Point3d labelPt = Point3d.Unset;
 
                 // Picks the inside point farthest from the boundary, which places the label well
                 // inside narrow or concave parcels where the centroid may fall outside.
-                foreach (var pt in point3DsIn)
+                foreach (var pt in insidePoints)
                 {
                     double tParam;
                     if (crv.ClosestPoint(pt, out tParam))
@@ -134,18 +134,18 @@ namespace PluginTest.Design
                         if (dist > maxDist)
                         {
                             maxDist = dist;
-                            pt_In = pt;
+                            labelPt = pt;
                         }
                     }
                 }
 
                 // Falls back to the area centroid when no face center lies inside.
-                if (!pt_In.IsValid)
-                    pt_In = centroid;
+                if (!labelPt.IsValid)
+                    labelPt = centroid;
 
                 // Curves skipped above are left out of all three outputs, so the lists stay aligned.
                 parcels.Add(crv);
-                centroids.Add(pt_In);
+                centroids.Add(labelPt);
                 areas.Add(area);
             }
 

@@ -153,10 +153,10 @@ namespace PluginTest.Design
                     var resultList = new List<Curve>();
                     for (int i = 0; i < regions.RegionCount; i++)
                     {
-                        var ci = regions.RegionCurves(i);
-                        if (ci != null && ci.Length > 0)
+                        var regionCurves = regions.RegionCurves(i);
+                        if (regionCurves != null && regionCurves.Length > 0)
                         {
-                            var joined = Curve.JoinCurves(ci, tol);
+                            var joined = Curve.JoinCurves(regionCurves, tol);
                             // Only the first joined curve of each region is kept, so a region with
                             // a hole gives only one of its loops.
                             if (joined != null && joined.Length > 0) resultList.Add(joined[0]);
@@ -209,10 +209,10 @@ namespace PluginTest.Design
                     var resultList = new List<Curve>();
                     for (int i = 0; i < regions.RegionCount; i++)
                     {
-                        var ci = regions.RegionCurves(i);
-                        if (ci != null && ci.Length > 0)
+                        var regionCurves = regions.RegionCurves(i);
+                        if (regionCurves != null && regionCurves.Length > 0)
                         {
-                            var joined = Curve.JoinCurves(ci, tol);
+                            var joined = Curve.JoinCurves(regionCurves, tol);
                             if (joined != null && joined.Length > 0) resultList.Add(joined[0]);
                         }
                     }
@@ -263,16 +263,16 @@ namespace PluginTest.Design
                 // useful position.
                 if (curveLength < 0.001) continue;
 
-                Point3d paramPoint = curves[i].PointAtLength(curveLength * fraction);
+                Point3d startPoint = curves[i].PointAtLength(curveLength * fraction);
                 double closestT;
-                if (!curves[i + 1].ClosestPoint(paramPoint, out closestT)) continue;
+                if (!curves[i + 1].ClosestPoint(startPoint, out closestT)) continue;
 
                 Point3d closestPoint = curves[i + 1].PointAt(closestT);
                 // A line is skipped when the point already lies on the next curve, for example at
                 // a shared corner, because it would have zero length.
-                if (paramPoint.DistanceTo(closestPoint) > 0.001)
+                if (startPoint.DistanceTo(closestPoint) > 0.001)
                 {
-                    subdividedCurves.Add(new Line(paramPoint, closestPoint).ToNurbsCurve());
+                    subdividedCurves.Add(new Line(startPoint, closestPoint).ToNurbsCurve());
                 }
             }
             return subdividedCurves;

@@ -77,10 +77,10 @@ namespace PluginTest.Design
 
                             // Circle radius is the wider of the two roads times ratio. For
                             // example, widths 6 and 8 with ratio 1.5 give a radius of 12.
-                            double maxWidth = Math.Max(widths[i], widths[j]) * ratio;
+                            double radius = Math.Max(widths[i], widths[j]) * ratio;
                             // One circle is added for every intersection event, overlaps included,
                             // and it is centred on PointA2.
-                            Circle circle = new Circle(evt.PointA2, maxWidth);
+                            Circle circle = new Circle(evt.PointA2, radius);
                             circles.Add(circle);
                         }
                     }

@@ -76,8 +76,8 @@ namespace PluginTest.Design
 
                             // Radius is the larger width times ratio. For example, widths 4 and 10
                             // with ratio 1 give a radius of 10.
-                            double maxWidth = Math.Max(widths[i], widths[j]) * ratio;
-                            Circle circle = new Circle(evt.PointA2, maxWidth);
+                            double radius = Math.Max(widths[i], widths[j]) * ratio;
+                            Circle circle = new Circle(evt.PointA2, radius);
                             circles.Add(circle);
                         }
                     }

@@ -106,10 +106,10 @@ namespace PluginTest.Design
 
             foreach (var b in breps)
             {
-                double[] ints;
-                if (Intersection.CurveBrep(unionCurve, b, tol, tol, out ints) && ints.Length > 0)
+                double[] intersectionParams;
+                if (Intersection.CurveBrep(unionCurve, b, tol, tol, out intersectionParams) && intersectionParams.Length > 0)
                 {
-                    splitParams.AddRange(ints);
+                    splitParams.AddRange(intersectionParams);
                 }
             }
 
@@ -158,10 +158,10 @@ namespace PluginTest.Design
                 Curve[] joined = Curve.JoinCurves(allCurvesForJoin, tol);
                 if (joined != null)
                 {
-                    foreach (Curve j in joined)
+                    foreach (Curve crv in joined)
                     {
-                        if (j != null && j.IsClosed)
-                            joinedCurves.Add(j);
+                        if (crv != null && crv.IsClosed)
+                            joinedCurves.Add(crv);
                     }
                 }
             }

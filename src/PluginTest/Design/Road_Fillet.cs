@@ -47,8 +47,7 @@ namespace PluginTest.Design
             if (!DA.GetDataList(2, widths)) return;
             if (!DA.GetData(3, ref ratio)) return;
 
-            RhinoDoc doc = RhinoDoc.ActiveDoc;
-            double tol = doc.ModelAbsoluteTolerance;
+            double tol = RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
 
             List<Point3d> intersectionPoints = new List<Point3d>();
             List<Circle> circles = new List<Circle>();

@@ -132,7 +132,7 @@ namespace PluginTest.Design
                 }
             }
 
-            List<Curve> filletLines = new List<Curve>();
+            List<Curve> filletCurves = new List<Curve>();
             // Each inside piece is swapped for an arc through its ends; the middle point sets how
             // far the arc bulges.
             foreach (var c in unionCurvesInside)
@@ -162,23 +162,23 @@ namespace PluginTest.Design
                     // points is used instead, which keeps the join chain intact.
                     if (arc.IsValid)
                     {
-                        filletLines.Add(new ArcCurve(arc));
+                        filletCurves.Add(new ArcCurve(arc));
                     }
                     else
                     {
                         var pts = new List<Point3d> { start, midPoint, end };
-                        filletLines.Add(new Polyline(pts).ToNurbsCurve());
+                        filletCurves.Add(new Polyline(pts).ToNurbsCurve());
                     }
                 }
                 catch 
                 {
                     var pts = new List<Point3d> { start, midPoint, end };
-                    filletLines.Add(new Polyline(pts).ToNurbsCurve());
+                    filletCurves.Add(new Polyline(pts).ToNurbsCurve());
                 }
             }
 
             List<Curve> allCurvesForJoin = new List<Curve>();
-            allCurvesForJoin.AddRange(filletLines);
+            allCurvesForJoin.AddRange(filletCurves);
             allCurvesForJoin.AddRange(unionCurvesOutside);
 
             List<Curve> joinedCurves = new List<Curve>();
@@ -200,7 +200,7 @@ namespace PluginTest.Design
             if (splitCurves.Length == 0 && unionCurve.IsClosed) joinedCurves.Add(unionCurve);
 
             DA.SetDataList(0, circles);
-            DA.SetDataList(1, filletLines);
+            DA.SetDataList(1, filletCurves);
             DA.SetDataList(2, joinedCurves);
         }
 

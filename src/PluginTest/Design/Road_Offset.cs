@@ -61,7 +61,7 @@ namespace PluginTest.Design
                 }
 
                 // 너비는 curve 1:1 대응
-                List<double> paths = new List<double>();
+                List<double> widths = new List<double>();
                 // When the counts differ, widths are reused cyclically: 5 curves with widths {6,
                 // 8} get 6, 8, 6, 8, 6.
                 if (curveList.Count != widthList.Count)
@@ -69,14 +69,14 @@ namespace PluginTest.Design
                     for (int i = 0; i < curveList.Count; i++)
                     {
                         int widthIndex = i % widthList.Count;
-                        paths.Add(widthList[widthIndex].Value);
+                        widths.Add(widthList[widthIndex].Value);
                     }
                 }
                 else
                 {
                     // With equal counts the widths map one to one, so curve i always takes
                     // widths[i].
-                    paths = widthList.Select(x => x.Value).ToList();
+                    widths = widthList.Select(x => x.Value).ToList();
                 }
 
                 List<GH_Curve> outerOffsets = new List<GH_Curve>();
@@ -88,7 +88,7 @@ namespace PluginTest.Design
                     // either offset list or the widths, so the later index pairing stays aligned.
                     if (curveList[i] == null || curveList[i].Value == null) continue;
 
-                    double width = paths[i];
+                    double width = widths[i];
                     Curve srcCurve = curveList[i].Value;
 
                     // 외곽선

@@ -31,7 +31,7 @@ namespace CustomUI
 		/// <summary>Bright text</summary>
 		public static Brush AnnotationTextBright => Brushes.White;
 		/// <summary> Active clicked button </summary>
-		public static Brush ClickedButtonColour => new SolidBrush(WhiteOverlay(Primary, 0.32));
+		public static Brush ClickedButtonColour => new SolidBrush(Primary_light);
 		/// <summary>Mouse hover default button</summary>
 		public static Brush HoverButtonColour => new SolidBrush(Overlay(Primary, Color.Black, 0.04));
 		/// <summary>Mouse hover default border</summary>

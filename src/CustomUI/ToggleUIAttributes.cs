@@ -381,7 +381,7 @@ namespace CustomUI {
             public static Brush AnnotationTextDark => Brushes.Black;
             public static Brush AnnotationTextBright => Brushes.White;
 
-            public static Brush ClickedButtonColour => new SolidBrush(WhiteOverlay(Primary, 0.32));
+            public static Brush ClickedButtonColour => new SolidBrush(Primary_light);
             public static Brush HoverButtonColour => new SolidBrush(Overlay(Primary, Color.Black, 0.04));
 
             public static Color HoverBorderColour => WhiteOverlay(Primary, 0.86);

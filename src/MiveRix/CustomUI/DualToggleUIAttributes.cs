@@ -457,7 +457,7 @@ namespace MiveRix.CustomUI
       public static Brush AnnotationTextBright => Brushes.White;
 
       // Overlay colors
-      public static Brush ClickedButtonColour => new SolidBrush(WhiteOverlay(Primary, 0.32));
+      public static Brush ClickedButtonColour => new SolidBrush(Primary_light);
       public static Brush HoverButtonColour => new SolidBrush(Overlay(Primary, Color.Black, 0.04));
       public static Color HoverBorderColour => WhiteOverlay(Primary, 0.86);
 

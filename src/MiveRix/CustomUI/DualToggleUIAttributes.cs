@@ -468,11 +468,11 @@ namespace MiveRix.CustomUI
       /// </summary>
       public static Color WhiteOverlay(Color original, double ratio)
       {
-        var White = Color.White;
+        var overlay = Color.White;
         return Color.FromArgb(255,
-            (int)(ratio * White.R + (1 - ratio) * original.R),
-            (int)(ratio * White.G + (1 - ratio) * original.G),
-            (int)(ratio * White.B + (1 - ratio) * original.B));
+            (int)(ratio * overlay.R + (1 - ratio) * original.R),
+            (int)(ratio * overlay.G + (1 - ratio) * original.G),
+            (int)(ratio * overlay.B + (1 - ratio) * original.B));
       }
 
       /// <summary>

@@ -36,7 +36,7 @@ namespace MiveRix.Example
             return 0;
         }
 
-        /// <summary>Step 1: loads the plug-in by reflection and lists its tab and components.</summary>
+        /// <summary>Loads the plug-in by reflection and lists its tab and components.</summary>
         private static Dictionary<string, Type> LoadPlugin(string path)
         {
             var assembly = Assembly.LoadFrom(path);
@@ -66,7 +66,7 @@ namespace MiveRix.Example
             return components.ToDictionary(c => c.GetType().Name, c => c.GetType());
         }
 
-        /// <summary>Steps 2 to 5: builds, solves, clicks, prints and draws a definition.</summary>
+        /// <summary>Builds, solves, clicks, prints and draws a definition.</summary>
         private static void RunDefinition(string file, Dictionary<string, Type> types)
         {
             var def = JObject.Parse(File.ReadAllText(file));
@@ -212,7 +212,7 @@ namespace MiveRix.Example
 
         private static Point3d ToPoint(JArray p) => new Point3d((double)p[0], (double)p[1], p.Count > 2 ? (double)p[2] : 0);
 
-        /// <summary>Step 4: the component's runtime messages and each output, branch by branch.</summary>
+        /// <summary>Prints the component's runtime messages and each output, branch by branch.</summary>
         private static void Print(string id, GH_Component component)
         {
             Console.WriteLine($"== {id} ({component.GetType().Name})");
